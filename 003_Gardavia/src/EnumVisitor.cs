@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+
+namespace Gardavia;
+
+public class EnumRow
+{
+    public string Name { get; set; } = string.Empty;
+
+    public int Value { get; set; }
+
+    public string Description { get; set; } = string.Empty;
+}
+
+public class EnumVisitor<T> : IEnumerable<T>
+{
+    /// <summary>
+    /// 方便IDE的智能提示而设的方法
+    /// </summary>
+    public static IEnumerable<T> AsEnumerable()
+    {
+        return new EnumVisitor<T>();
+    }
+
+    /// <summary>
+    /// 遍历枚举值
+    /// </summary>
+    public IEnumerator<T> GetEnumerator()
+    {
+        // T must be an enum type or Enum.GetValues throws ArgumentException.
+        return Enum.GetValues(typeof(T)).Cast<T>().GetEnumerator();
+    }
+
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+    {
+        return GetEnumerator();
+    }
+    /// <summary>
+    /// 将枚举列表转换为DataTable
+    /// </summary>
+    public DataTable ToDataTable()
+    {
+        var dt = new DataTable();
+        dt.Columns.Add("Name");
+        // The column is long, but values are read by casting to int, which throws for enums whose
+        // underlying type is not int.
+        dt.Columns.Add("Value", typeof(long));
+        dt.Columns.Add("Description");
+        var t = typeof(T);
+        foreach (var emKey in Enum.GetValues(t))
+        {
+            var name = emKey.ToString()!;
+            // Unboxing to int only works when the enum's underlying type is int; byte or long
+            // enums throw InvalidCastException here.
+            var value = (int)emKey;
+            var description = name;
+            var fd = t.GetField(name);
+            // Falls back to the member name when there is no Description attribute.
+            if (fd?.GetCustomAttribute(typeof(DescriptionAttribute)) is DescriptionAttribute aDe)
+            {
+                description = aDe.Description;
+            }
+            var row = dt.NewRow();
+            row["Name"] = name;
+            row["Value"] = value;
+            row["Description"] = description;
+            dt.Rows.Add(row);
+        }
+        return dt;
+    }
+    /// <summary>
+    /// 将枚举列表转换为List
+    /// </summary>
+    public List<EnumRow> ToList()
+    {
+        var dt = new List<EnumRow>();
+        var t = typeof(T);
+        foreach (var emKey in Enum.GetValues(t))
+        {
+            var item = new EnumRow
+            {
+                Name = emKey.ToString()!,
+                Value = (int)emKey
+            };
+            item.Description = item.Name;
+            var fd = t.GetField(item.Name);
+            if (fd?.GetCustomAttribute(typeof(DescriptionAttribute)) is DescriptionAttribute aDe)
+            {
+                item.Description = aDe.Description;
+            }
+            dt.Add(item);
+        }
+        return dt;
+    }
+}

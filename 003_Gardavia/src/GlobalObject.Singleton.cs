@@ -1,0 +1,10 @@
+namespace Gardavia;
+
+public static partial class GlobalObject
+{
+    /// <summary>
+    /// One lock object per singleton type so creating one type never blocks another.
+    /// </summary>
+    private static readonly Dictionary<Type, object> LockObjects_Singleton_m = new();
+    private static readonly Dictionary<Type, object> SingletonInstances_m = new();
+}

@@ -1,0 +1,8 @@
+namespace Gardavia;
+
+public abstract class JsonPocoBase
+{
+    protected JsonPocoBase()
+    {
+    }
+}

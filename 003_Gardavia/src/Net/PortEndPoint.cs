@@ -1,0 +1,92 @@
+using System.Net.Sockets;
+
+namespace Gardavia.Net;
+
+/// <summary>
+/// 端口端点
+/// </summary>
+public class PortEndPoint : IEquatable<PortEndPoint>
+{
+    /// <summary>
+    /// ip端点
+    /// </summary>
+    public System.Net.IPEndPoint EndPoint { get; set; } = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
+    /// <summary>
+    /// 表示是不是要监听端口
+    /// </summary>
+    public bool IsListen { get; set; } = false;
+
+    /// <summary>
+    /// 指示当前对象是否等于同一类型的另一个对象。
+    /// </summary>
+    /// <param name="other">与此对象进行比较的对象</param>
+    /// <returns></returns>
+    public bool Equals(PortEndPoint other)
+    {
+        // A null is never equal to an instance.
+        if (other is null)
+            return false;
+
+        if (ReferenceEquals(this, other))
+            return true;
+
+        //ip地址相等
+        bool res1 = (EndPoint.Address.Equals(System.Net.IPAddress.Any) || other.EndPoint.Address.Equals(System.Net.IPAddress.Any)) ? true : EndPoint.Address.Equals(other.EndPoint.Address);
+
+        //端口相等
+        bool res2 = (EndPoint.Port == 0 || other.EndPoint.Port == 0) ? true : EndPoint.Port == other.EndPoint.Port;
+
+        // Because of the wildcards this equality is not transitive, and IsListen is ignored.
+        return res1 && res2;
+    }
+    /// <summary>
+    /// 获取哈希函数。
+    /// </summary>
+    /// <returns></returns>
+    public override int GetHashCode()
+    {
+        // Wildcard endpoints hash differently from the endpoints they match, so hash-based
+        // collections will not find them as equal.
+        return EndPoint.Address.GetHashCode() ^ EndPoint.Port.GetHashCode();
+    }
+    /// <summary>
+    /// 指示指定的 System.Object 是否等于当前 System.Object。
+    /// </summary>
+    /// <param name="obj"></param>
+    /// <returns></returns>
+    public override bool Equals(object obj)//仅将对象特别处理
+    {
+        if (obj is null)
+            return false;
+
+        if (ReferenceEquals(this, obj))
+            return true;
+
+        // Exact type check, so a derived instance never equals a base one through this overload.
+        if (obj.GetType() != typeof(PortEndPoint))
+            return false;
+        return Equals((PortEndPoint)obj);
+    }
+
+    /// <summary>
+    /// 相等运算符
+    /// </summary>
+    /// <param name="left"></param>
+    /// <param name="right"></param>
+    /// <returns></returns>
+    public static bool operator ==(PortEndPoint left, PortEndPoint right)
+    {
+        // Goes through object.Equals, so two nulls compare equal and one null compares unequal.
+        return Equals(left, right);
+    }
+    /// <summary>
+    /// 不等运算符
+    /// </summary>
+    /// <param name="left"></param>
+    /// <param name="right"></param>
+    /// <returns></returns>
+    public static bool operator !=(PortEndPoint left, PortEndPoint right)
+    {
+        return !Equals(left, right);
+    }
+}

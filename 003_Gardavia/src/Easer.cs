@@ -117,7 +117,7 @@ public static class Easer
     /// <summary>
     /// 1.70158 sets the overshoot, about 10% of the range; 2.70158 is that plus 1.
     /// </summary>
-    private static float easeInBack(float t) { return 1.70158f * (1.525f * t * t * t - t * t); }
+    private static float easeInBack(float t) { return 2.70158f * t * t * t - 1.70158f * t * t; }
     private static float easeOutBack(float t) { return (t - 1) * (t - 1) * (2.70158f * (t - 1) + 1.70158f) + 1; }
 
     private static float easeInBounce(float t) { return 1 - easeOutBounce(1 - t); }

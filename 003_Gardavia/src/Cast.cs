@@ -4,9 +4,9 @@ using System.Text;
 
 namespace Gardavia;
 
-public class Cast
+public static class Cast
 {
-    public static T ChangeTypeT<T>(object obj) => ChangeTypeT(obj, default(T)!);
+    public static T ChangeTypeT<T>(this object obj) => ChangeTypeT(obj, default(T)!);
 
     public static T ChangeTypeT<T>(object obj, T fValue)
     {
@@ -19,13 +19,13 @@ public class Cast
     /// 支持IConvertible类型(数字/字符串/时间)互相转换,其它类型只能转换为String和本身类型
     /// 不可转换时返回fValue
     /// </summary>
-    public static object? ChangeType(object obj, Type type, object? fValue = null)
+    public static object? ChangeType(this object obj, Type type, object? fValue = null)
     {
         var c = TryChangeType(obj, type, fValue).Item1;
         return c;
     }
 
-    public static (T, bool) TryChangeTypeT<T>(object obj) => TryChangeTypeT(obj, default(T)!);
+    public static (T, bool) TryChangeTypeT<T>(this object obj) => TryChangeTypeT(obj, default(T)!);
 
     public static (T, bool) TryChangeTypeT<T>(object obj, T fValue)
     {
@@ -60,7 +60,7 @@ public class Cast
     /// 支持IConvertible类型(数字/字符串/时间)互相转换,其它类型只能转换为String和本身类型
     /// 不可转换时返回null
     /// </summary>
-    public static (object? v, bool r) TryChangeType(object? obj, Type type, object? fValue = null)
+    public static (object? v, bool r) TryChangeType(this object? obj, Type type, object? fValue = null)
     {
         (object? v, bool r) returnFunc()
         {

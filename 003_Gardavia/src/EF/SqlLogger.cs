@@ -9,7 +9,7 @@ namespace Gardavia.EF
     /// Forwards only the text of commands that Entity Framework Core executes to the rolling log
     /// file. Other categories and messages are dropped.
     /// </summary>
-    public class SqlLogger : ILogger
+    public class SqlLogger : Microsoft.Extensions.Logging.ILogger
     {
         private readonly string categoryName;
 

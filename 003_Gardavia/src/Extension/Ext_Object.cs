@@ -212,7 +212,7 @@ namespace Gardavia.Extension
                 }
                 else
                 {
-                    var value = dic[pi.Name].ChangeTypeT(pi.PropertyType);
+                    var value = dic[pi.Name].ChangeType(pi.PropertyType);
                     pi.SetValue(me, value);
                 }
             }
@@ -241,7 +241,7 @@ namespace Gardavia.Extension
                 }
                 else
                 {
-                    var value = dic[fi.Name].ChangeTypeT(fi.FieldType);
+                    var value = dic[fi.Name].ChangeType(fi.FieldType);
                     fi.SetValue(me, value);
                 }
             }

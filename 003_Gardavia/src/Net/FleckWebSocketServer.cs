@@ -16,7 +16,7 @@ public class FleckWebSocketServer : PersistentServer
     /// <summary>
     /// 客户端
     /// </summary>
-    public IWebSocketConnection WebSocket => Client;
+    public IWebSocketConnection WebSocket => (IWebSocketConnection)Client;
 
     #region 客户端
 

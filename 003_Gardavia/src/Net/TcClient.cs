@@ -14,7 +14,7 @@ public class TcClient : PersistentClient
     {
     }
 
-    public TcpClient? TcpClient => Client;
+    public TcpClient? TcpClient => Client as TcpClient;
 
     protected override void BindClientEvents()
     {

@@ -42,7 +42,7 @@ public static class UrlHelper
     }
 
     /// <summary>URL添加参数</summary>
-    public static string UrlAddParams(string? url, ICollection<KeyValuePair<string?, string?>>? ps = null, Encoding? encoding = null, Func<string?, Encoding, string?>? encodeQuery = null)
+    public static string UrlAddParams(this string? url, ICollection<KeyValuePair<string?, string?>>? ps = null, Encoding? encoding = null, Func<string?, Encoding, string?>? encodeQuery = null)
     {
         url ??= string.Empty;
         encoding ??= Encoding.UTF8;

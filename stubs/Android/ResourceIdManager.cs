@@ -1,0 +1,10 @@
+// Plain stand-in for Mono.Android (the Android host's runtime), so that the generated resource
+// class of 001_GARDAVIADroid compiles off Android. It does nothing.
+namespace Android.Runtime;
+
+public static class ResourceIdManager
+{
+    public static void UpdateIdValues()
+    {
+    }
+}

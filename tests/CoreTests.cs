@@ -1,5 +1,12 @@
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Dynamic;
 using Gardavia;
+using Gardavia.Collections;
 using Gardavia.Extension;
+using Gardavia.GardaviaMath;
+using Gardavia.NotifyChange;
 
 namespace Tests;
 
@@ -76,5 +83,76 @@ public class CoreTests
             Assert.True(Math.Abs(Easer.Evaluate(type, 1f) - 1f) < 1e-4f, type + " at 1");
         }
         Assert.True(Easer.Evaluate(EaseType.InBack, 0.5f) < 0);
+    }
+    public class Person { public string Name { get; set; } = ""; public Addr Addr { get; set; } public Addr Home; public int Age; }
+    public class Addr { public string City { get; set; } = ""; }
+
+    [Fact]
+    public void C3_FromDicAssignsCreatedChild()
+    {
+        var p = new Person();
+        p.FromDic((IDictionary<string, object>)"{\"Name\":\"Bob\",\"Addr\":{\"City\":\"Z\"},\"Home\":{\"City\":\"Y\"}}".FromJsonStr());
+        Assert.Equal(("Bob", "Z", "Y"), (p.Name, p.Addr?.City, p.Home?.City));
+    }
+
+    [Fact]
+    public void C9_EventArgsListChangedKeepsIndexOrder()
+    {
+        var e = new EventArgsListChanged<string>("x", ListChangedType.ItemMoved, 1, 3);
+        Assert.Equal((1, 3), (e.OldIndex, e.NewIndex));
+    }
+
+    [Fact]
+    public void C9_DictionaryIndexerReplacesEntry()
+    {
+        var d = new Gardavia.Collections.Dictionary<string, int, string>();
+        d.Add("a", 1, "x");
+        d["a"] = new Gardavia.Collections.KeyValuePair<string, int, string> { Key = "a", Value1 = 2 };
+        Assert.Equal((2, 1), (d["a"].Value1, d.Keys.Count));
+    }
+
+    [Fact]
+    public void C10_SuspendFlagsLastOneChange()
+    {
+        var p = new NotifyChangeProperty<int>("P");
+        int changing = 0, changed = 0;
+        p.Changing += (_, _, _) => { changing++; return false; };
+        p.Changed += (_, _, _) => changed++;
+        p.ChangingSuspend = true;
+        p.Value = 1;
+        p.Value = 2;
+        p.ChangedSuspend = true;
+        p.Value = 3;
+        p.Value = 4;
+        Assert.Equal((3, 2, 4), (changing, changed, p.Value));
+    }
+
+    class ChunkStream(byte[] data) : MemoryStream(data)
+    {
+        public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 4));
+    }
+
+    [Fact]
+    public void C12_SaveToFileReadsEveryChunk()
+    {
+        var path = Path.GetTempFileName();
+        byte[] data = [1, 2, 3, 4, 5, 6, 7, 8, 9, 10];
+        new ChunkStream(data).SaveToFile(path);
+        Assert.Equal(data, File.ReadAllBytes(path));
+        File.Delete(path);
+    }
+
+    [Fact]
+    public void C13_RandomSkipsEmptySubRanges()
+    {
+        var ports = new MathRange<int> { Min = 8000, Max = 8010, IncludeMax = true };
+        var longs = new MathRange<long> { Min = 0, Max = 2 };
+        for (int i = 0; i < 200; i++)
+        {
+            var v = RandomNum.RandomInt(ports, [8003, 8004]);
+            Assert.True(v >= 8000 && v <= 8010 && v != 8003 && v != 8004, v.ToString());
+            Assert.Equal(0, RandomNum.RandomInt(new MathRange<int> { Min = 0, Max = 2 }, [1]));
+            Assert.Equal(0L, RandomNum.RandomLong(longs, [1L]));
+        }
     }
 }

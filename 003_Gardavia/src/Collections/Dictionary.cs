@@ -16,7 +16,7 @@ namespace Gardavia.Collections
             set
             {
                 if (value == null) return;
-                m_lst.Remove(value);
+                Remove(value.Key);
                 m_lst.Add(value);
             }
         }

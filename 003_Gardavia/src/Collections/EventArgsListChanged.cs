@@ -13,7 +13,7 @@ namespace Gardavia.Collections
         {
             this.Item = item;
         }
-        public EventArgsListChanged(T item, ListChangedType type, int oldIndex, int newIndex) : base(type, oldIndex, newIndex)
+        public EventArgsListChanged(T item, ListChangedType type, int oldIndex, int newIndex) : base(type, newIndex, oldIndex)
         {
             this.Item = item;
         }

@@ -201,6 +201,7 @@ namespace Gardavia.Extension
                         try
                         {
                             childValue = Activator.CreateInstance(pi.PropertyType);
+                            pi.SetValue(me, childValue);
                         }
                         catch
                         {
@@ -230,6 +231,7 @@ namespace Gardavia.Extension
                         try
                         {
                             childValue = Activator.CreateInstance(fi.FieldType);
+                            fi.SetValue(me, childValue);
                         }
                         catch
                         {

@@ -12,7 +12,7 @@ public static class Ext_Stream
         //设置当前流的位置
         me.Seek(0, SeekOrigin.Begin);
         //将流读入到字节数组中
-        me.Read(bytes, 0, bytes.Length);
+        me.ReadExactly(bytes);
         //设置当前流的位置
         me.Seek(0, SeekOrigin.Begin);
         using FileStream fs = new(path, FileMode.Create);

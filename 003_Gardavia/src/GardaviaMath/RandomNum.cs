@@ -168,7 +168,7 @@ namespace Gardavia.GardaviaMath
         public static int RandomInt(MathRange<int> range, IEnumerable<int> Excludes)
         {
             //排除Excludes里的值
-            var excludeRanges = range.ExcludeValues(Excludes);
+            var excludeRanges = range.ExcludeValues(Excludes).Where(r => (r.IncludeMin ? r.Min : r.Min + 1) <= (r.IncludeMax ? r.Max : r.Max - 1)).ToList();
             //根据排除后的范围数量生成随机索引
             int randomIndex = RandomInt(0, excludeRanges.Count);
             //获取对应的范围
@@ -186,7 +186,7 @@ namespace Gardavia.GardaviaMath
         public static long RandomLong(MathRange<long> range, IEnumerable<long> Excludes)
         {
             //排除Excludes里的值
-            List<MathRange<long>> excludeRanges = range.ExcludeValues(Excludes);
+            List<MathRange<long>> excludeRanges = range.ExcludeValues(Excludes).Where(r => (r.IncludeMin ? r.Min : r.Min + 1) <= (r.IncludeMax ? r.Max : r.Max - 1)).ToList();
             //根据排除后的范围数量生成随机索引
             int randomIndex = RandomInt(0, excludeRanges.Count);
             //获取对应的范围

@@ -104,6 +104,7 @@ public class NotifyChangeProperty<T> : NotifyChangeProperty
     public virtual bool FireChanging(T originalValue, T newValue)
     {
         var suspend = ChangingSuspend;
+        ChangingSuspend = false;
         // A per-property flag, the owner's suspend list, or an "All"/"Any" entry each skip the
         // handlers, and so does an earlier handler that returns true.
         if (!suspend && Instance != null && NotifyPropertyChange.EventSuspendList_Contains(Instance.__EventSuspend_PropertyChanging, PropertyName)) suspend = true;
@@ -118,6 +119,7 @@ public class NotifyChangeProperty<T> : NotifyChangeProperty
     public virtual void FireChanged(T originalValue, T newValue)
     {
         var suspend = ChangedSuspend;
+        ChangedSuspend = false;
         if (!suspend && Instance != null && NotifyPropertyChange.EventSuspendList_Contains(Instance.__EventSuspend_PropertyChanged, PropertyName)) suspend = true;
         // Suspension stops both the property's own Changed handler and the owner's notification.
         if (!suspend && Changed != null) Changed(PropertyName, originalValue, newValue);

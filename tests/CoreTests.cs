@@ -144,11 +144,12 @@ public class CoreTests
         p.Changed += (_, _, _) => changed++;
         p.ChangingSuspend = true;
         p.Value = 1;
+        Assert.Equal((0, 1), (changing, p.Value));
         p.Value = 2;
         p.ChangedSuspend = true;
         p.Value = 3;
         p.Value = 4;
-        Assert.Equal((3, 2, 4), (changing, changed, p.Value));
+        Assert.Equal((3, 3, 4), (changing, changed, p.Value));
     }
 
     class ChunkStream(byte[] data) : MemoryStream(data)

@@ -106,12 +106,12 @@ public class NotifyChangeProperty<T> : NotifyChangeProperty
         var suspend = ChangingSuspend;
         ChangingSuspend = false;
         // A per-property flag, the owner's suspend list, or an "All"/"Any" entry each skip the
-        // handlers, and so does an earlier handler that returns true.
+        // handlers, and a suspended change is never cancelled.
         if (!suspend && Instance != null && NotifyPropertyChange.EventSuspendList_Contains(Instance.__EventSuspend_PropertyChanging, PropertyName)) suspend = true;
-        if (!suspend && Changing != null) suspend = Changing(PropertyName, originalValue, newValue);
+        if (suspend) return false;
+        if (Changing != null && Changing(PropertyName, originalValue, newValue)) return true;
         // The owner entity is asked only if the property's own Changing handler did not cancel.
-        if (!suspend && Instance != null) suspend = Instance.FirePropertyChanging(PropertyName, originalValue, newValue);
-        return suspend;
+        return Instance != null && Instance.FirePropertyChanging(PropertyName, originalValue, newValue);
     }
     /// <summary>
     /// 触发变更事件

@@ -40,6 +40,7 @@ namespace Gardavia.Configuration
                     defaultJObject.Add(item.Key, (JToken)item.Value);
                 }
             }
+            Directory.CreateDirectory(Path.GetDirectoryName(UserFilePath_m)!);
             await File.WriteAllTextAsync(UserFilePath_m, JsonConvert.SerializeObject(defaultJObject), System.Text.Encoding.UTF8);
             return value;
         }

@@ -43,15 +43,16 @@ public class RSAHelper
 		using (FileStream outputFile = new FileStream(outName, FileMode.OpenOrCreate, FileAccess.Write))
 		{
 			outputFile.SetLength(0);
-			int bufferSize = FileReadStep;
+			// 每块明文不超过填充方式允许的长度: PKCS1 为 k-11, OAEP 为 k-2*hLen-2
+			int bufferSize = rsa.KeySize / 8 - (rsaPadding.Mode == RSAEncryptionPaddingMode.Pkcs1 ? 11 : 2 * CryptographicOperations.HashData(rsaPadding.OaepHashAlgorithm, []).Length + 2);
 			long writeFileSize = 0;
 			int readFileLength;
-			byte [] buffer = new byte [FileReadStep];
+			byte [] buffer = new byte [bufferSize];
 
 			while (writeFileSize < inputFile.Length)
 			{
 				readFileLength = inputFile.Read(buffer, 0, bufferSize);
-				byte [] encrypted = rsa.Encrypt(buffer, rsaPadding);
+				byte [] encrypted = rsa.Encrypt(buffer [..readFileLength], rsaPadding);
 				outputFile.Write(encrypted, 0, encrypted.Length);
 				writeFileSize = writeFileSize + readFileLength;
 			}
@@ -70,10 +71,11 @@ public class RSAHelper
 		using (FileStream outputFile = new FileStream(outName, FileMode.OpenOrCreate, FileAccess.Write))
 		{
 			outputFile.SetLength(0);
-			int bufferSize = FileReadStep;
+			// 每次解密一个密钥长度的密文块
+			int bufferSize = rsa.KeySize / 8;
 			long writeFileSize = 0;
 			int readFileLength;
-			byte [] buffer = new byte [FileReadStep];
+			byte [] buffer = new byte [bufferSize];
 			byte [] outBuffer;
 			while (writeFileSize < inputFile.Length)
 			{

@@ -187,8 +187,8 @@ namespace Gardavia.Extension
                 result.Add(SqlDbType.VarBinary, typeof(byte[]));
                 result.Add(SqlDbType.Image, typeof(byte[]));
                 result.Add(SqlDbType.UniqueIdentifier, typeof(System.Guid));
-                result.Add(SqlDbType.Udt, typeof(System.Data.DataTable));
-                result.Add(SqlDbType.Structured, typeof(object));
+                result.Add(SqlDbType.Udt, typeof(object));
+                result.Add(SqlDbType.Structured, typeof(System.Data.DataTable));
                 result.Add(SqlDbType.Variant, typeof(object));
                 _htSqlToCS = result;
                 return _htSqlToCS;

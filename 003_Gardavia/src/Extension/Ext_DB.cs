@@ -81,6 +81,9 @@ public static partial class Ext_DB
         }
         switch (DbT)
         {
+            case DbType.Boolean:
+            case DbType.Byte:
+            case DbType.SByte:
             case DbType.Currency:
             case DbType.Decimal:
             case DbType.Double:

@@ -496,7 +496,9 @@ namespace Gardavia.Extension
             foreach (T item in ob)
             {
                 DataRow? dr = null;
-                if (PKs != null && PKs.Length > 0)
+                // GetColNamesPrimary lists every column for a table without a key, and Rows.Find
+                // needs a real key, so such a table only gets new rows.
+                if (dt.PrimaryKey.Length > 0)
                 {
                     // The existing row is looked up by the item's values for the key columns, in
                     // key order.
@@ -508,7 +510,8 @@ namespace Gardavia.Extension
                     // A missing or null property value is stored as DBNull.
                     dr[dc] = item?.GetPropertyValue(dc.ColumnName) ?? DBNull.Value;
                 }
-                dt.Rows.Add(dr);
+                // Only a new row is added; a found row is already in the table.
+                if (dr.RowState == DataRowState.Detached) dt.Rows.Add(dr);
             }
         }
 
@@ -616,7 +619,8 @@ namespace Gardavia.Extension
                 //ID为null的设定为Root
                 if (dr[Parent].LikeDBNull()) { liTreeRoot.Add(dr); continue; }
                 //如果父行已经不存在于(比如条件筛选掉了)该树,也应将该行设定为树根结点
-                string strIDNULLfo = Ext_DB.ConvertToSqlON(dr[Parent]);
+                // A string key is quoted without the N prefix, which DataTable.Select does not take.
+                string strIDNULLfo = dr[Parent] is string sp ? sp.ConvertToSqlON(DbType.AnsiString) : Ext_DB.ConvertToSqlON(dr[Parent]);
                 // A row whose parent is not in this table, for example because it was filtered
                 // out, is also treated as a root; each check runs one Select over the whole table.
                 DataRow[] dal = dt.Select(Key + " = " + strIDNULLfo);
@@ -652,9 +656,9 @@ namespace Gardavia.Extension
                 XmlElement xn = xd.CreateElement(tag); //xd是XMLDocument需要做这一步是因为不同的Dom间不可相互加结点
                 xnVRoot.AppendChild(xn);
                 dr.WriteToXE(Columns, xn);
-                // The child filter is built by joining the parent column name with the raw key
-                // value.
-                dt.WriteToTreeXE(Columns, Key, Parent, xn, tag, Parent + " = " + dr[Key]);
+                // The child filter is built by joining the parent column name with the key value,
+                // quoted when it is a string.
+                dt.WriteToTreeXE(Columns, Key, Parent, xn, tag, Parent + " = " + (dr[Key] is string sk ? sk.ConvertToSqlON(DbType.AnsiString) : dr[Key]));
             }
         }
 

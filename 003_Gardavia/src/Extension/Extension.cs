@@ -351,6 +351,9 @@ namespace Gardavia.Extension
                             return me.ToString();
                         case SqlDbType.Char:
                         case SqlDbType.DateTime:
+                        case SqlDbType.DateTime2:
+                        case SqlDbType.DateTimeOffset:
+                        case SqlDbType.Time:
                         case SqlDbType.NChar:
                         case SqlDbType.NText:
                         case SqlDbType.NVarChar:
@@ -410,6 +413,9 @@ namespace Gardavia.Extension
             {
                 case SqlDbType.Char:
                 case SqlDbType.DateTime:
+                case SqlDbType.DateTime2:
+                case SqlDbType.DateTimeOffset:
+                case SqlDbType.Time:
                 case SqlDbType.NChar:
                 case SqlDbType.NText:
                 case SqlDbType.NVarChar:

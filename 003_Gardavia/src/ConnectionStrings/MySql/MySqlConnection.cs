@@ -74,11 +74,11 @@ public class MySqlConnection
     /// <returns></returns>
     public string GetConnectionString() 
     {
-        // Unlike the static overloads, this writes the host under the key IP and leaves out host
-        // and port when IP is empty. Uid and Pwd are always written, even when empty.
+        // Leaves out host and port when IP is empty. Uid and Pwd are always written, even when
+        // empty.
         string rtn = string.Empty;
         if(!string.IsNullOrEmpty(IP)){
-            rtn += $"IP={IP};Port={Port};";
+            rtn += $"Server={IP};Port={Port};";
         }
         rtn += $"Uid={Uid};Pwd={Pwd};";
         if (!string.IsNullOrEmpty(DBName))

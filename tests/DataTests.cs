@@ -28,22 +28,21 @@ public sealed class X64FactAttribute : FactAttribute
     }
 }
 
-public class SQLiteEfConfig : DbConfiguration
-{
-    public SQLiteEfConfig()
-    {
-        SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
-        SetProviderFactory("System.Data.SQLite.EF6", System.Data.SQLite.EF6.SQLiteProviderFactory.Instance);
-        SetProviderServices("System.Data.SQLite", (DbProviderServices)System.Data.SQLite.EF6.SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
-        SetDatabaseInitializer<SQLiteEfContext>(null);
-    }
-}
-
-[DbConfigurationType(typeof(SQLiteEfConfig))]
-public class SQLiteEfContext(DbConnection cnn) : DbContext(cnn, true);
-
 public class DataTests : IDisposable
 {
+    public class SQLiteEfConfig : DbConfiguration
+    {
+        public SQLiteEfConfig()
+        {
+            SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
+            SetProviderServices("System.Data.SQLite", (DbProviderServices)System.Data.SQLite.EF6.SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
+            SetDatabaseInitializer<SQLiteEfContext>(null);
+        }
+    }
+
+    [DbConfigurationType(typeof(SQLiteEfConfig))]
+    public class SQLiteEfContext(DbConnection cnn) : DbContext(cnn, true);
+
     public class Item
     {
         public int Id { get; set; }
@@ -107,8 +106,8 @@ public class DataTests : IDisposable
         Assert.False("abc".TryParseSqlON(ref v));
         Assert.Equal((DbType.String, DbType.Binary, DbType.Object), ("'a'".GuessDbType(), "0x1".GuessDbType(), "x".GuessDbType()));
 
-        Assert.Equal(("N'a''b'", "'a'", "0x0aff", "NULL", "1"),
-            (((object)"a'b").ConvertToMsSqlON(), "a".ConvertToMsSqlON(SqlDbType.VarChar), ((object)bin).ConvertToMsSqlON(), ((object)DBNull.Value).ConvertToMsSqlON(), ((object)true).ConvertToMsSqlON()));
+        Assert.Equal(("N'a''b'", "'a'", "0x0aff", "NULL", "-12"),
+            (((object)"a'b").ConvertToMsSqlON(), "a".ConvertToMsSqlON(SqlDbType.VarChar), ((object)bin).ConvertToMsSqlON(), ((object)DBNull.Value).ConvertToMsSqlON(), ((object)-12L).ConvertToMsSqlON()));
         Assert.Equal("1,N'x'", dt.Rows[0].ConvertToMsSqlON());
         Assert.True("N'a''b'".TryParseMsSqlON(ref v) && "a'b".Equals(v));
         Assert.True("0x0aff".TryParseMsSqlON(ref v) && bin.SequenceEqual((byte[])v));

@@ -1,5 +1,5 @@
 // Stand-in for the Fleck WebSocket server library (not served by NuGet here):
-// only the members that Gardavia calls.
+// the members that Gardavia calls (the server itself is in WebSocketServer.cs).
 namespace Fleck;
 
 /// <summary>One client's WebSocket connection, as the server hands it to the caller.</summary>

@@ -32,9 +32,9 @@ public class FleckWebSocketServer : PersistentServer
         };
         WebSocket.OnClose = () => 
         {
-            // A close started from this side reports itself through DoTask_Close, so the report is
-            // skipped here to avoid doing it twice.
-            if (!IsCloseBySelf)
+            // A close started from this side (CloseAsync cancels CTS_Work first) reports itself
+            // through CloseAsync, so the report is skipped here to avoid doing it twice.
+            if (!CTS_Work.IsCancellationRequested)
             {
                 OnAfterClose("客户端已断开");
             }
@@ -86,10 +86,9 @@ public class FleckWebSocketServer : PersistentServer
     protected override async Task<bool> DoTask_Close(string reason)
     {
         var rtn=await base.DoTask_Close(reason);
-        // The base close runs first, then the socket is closed, then OnAfterClose is called with
-        // the caller's reason.
+        // The base close runs first, then the socket is closed; CloseAsync then calls OnAfterClose
+        // with the caller's reason.
         WebSocket.Close();
-        OnAfterClose(reason);
         return rtn;
     }
 

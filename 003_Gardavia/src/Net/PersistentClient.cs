@@ -263,6 +263,9 @@ public abstract class PersistentClient : IDisposable
             // Events are unbound before the old Client is replaced so its handlers cannot fire
             // against the new instance.
             UnBindClientEvents();
+            // The old Client is closed before it is replaced, so it does not stay open on the peer.
+            try { CloseClient(); }
+            catch { }
             this.Client = this.Provider_NewClient();
             this.BindClientEvents();
             // Records the attempt time even when the attempt later fails.
@@ -503,11 +506,14 @@ public abstract class PersistentClient : IDisposable
         this.CloseReason = reason;
         // Cancelling CTS_Connect stops this connection's receive, send and heartbeat tasks.
         await this.CTS_Connect.CancelAsync();
-        // Also stops any reconnect cycle, so a closed client is not reopened by it.
+        // Also stops any reconnect cycle already running; a forced close starts a new one below.
         await this.CTS_ReconnectWhenInterrupted.CancelAsync();
         // Close failures are ignored so the close always reports success.
         try { CloseClient(); }
         catch { }
+        // A forced close reconnects while ReconnectWhenInterrupted is on; a close by self does not.
+        if (!this.IsCloseBySelf && this.ReconnectWhenInterrupted && this.MaxTryTimesWhenInterrupted != 0)
+            _ = Task.Factory.StartNew(() => this.DoReconnectWhenInterrupted().GetAwaiter(), TaskCreationOptions.LongRunning);
         return true;
     }
 
@@ -662,8 +668,8 @@ public abstract class PersistentClient : IDisposable
         this.OnAfterSend(data, rtn);
         if (!rtn)
         {
-            // Any failed send closes the connection as a forced close, which the heartbeat may
-            // then reconnect.
+            // Any failed send closes the connection as a forced close, which then reconnects
+            // while ReconnectWhenInterrupted is on.
             this.CloseAsync("发送数据失败,关闭连接");
         }
         return rtn;

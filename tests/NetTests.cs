@@ -130,7 +130,7 @@ public class NetTests
         });
         var ws = new ClientWebSocket();
         ws.Options.SetRequestHeader("X-Forwarded-For", "10.1.2.3, 127.0.0.1");
-        await ws.ConnectAsync(new Uri($"ws://127.0.0.1:{server.Port}/"), CancellationToken.None);
+        await ws.ConnectAsync(new Uri($"ws://127.0.0.1:{server.Port}/"), new CancellationTokenSource(5000).Token);
         return (server, ws, () => session!, msgs, closes);
     }
 

@@ -118,6 +118,23 @@ public class CoreTests
         p.FromDic((IDictionary<string, object>)"{\"Name\":\"Bob\",\"Addr\":{\"City\":\"Z\"},\"Home\":{\"City\":\"Y\"}}".FromJsonStr());
         Assert.Equal(("Bob", "Z", "Y"), (p.Name, p.Addr?.City, p.Home?.City));
     }
+    public class Item { public string Name { get; set; } = ""; public string Upper => Name.ToUpper(); }
+
+    [Fact]
+    public void C3_FromDicSkipsReadOnlyProperties()
+    {
+        var copy = new Item();
+        copy.FromDic(new Item { Name = "a" }.ToDic()!);
+        Assert.Equal("A", copy.Upper);
+    }
+
+    [Fact]
+    public void C9_MapReadsASingleUseSourceOnce()
+    {
+        using var source = new System.Collections.Concurrent.BlockingCollection<int> { 1, 2, 3 };
+        source.CompleteAdding();
+        Assert.Equal([10, 20, 30], source.GetConsumingEnumerable().Map(x => x * 10));
+    }
 
     [Fact]
     public void C9_EventArgsListChangedKeepsIndexOrder()
@@ -478,5 +495,24 @@ public class CoreTests
         Assert.Same(one, GlobalObject.GetOrAddSingleton(() => new Single()));
         Assert.Same(one, Single.Instance);
         Assert.Equal(1, one.Inits);
+    }
+
+    public class Single<TTag> : ISingleton<Single<TTag>>
+    {
+        public static Single<TTag> Instance => GlobalObject.GetOrAddSingleton<Single<TTag>>();
+        public Single<TTag> Init() => this;
+    }
+
+    [Fact]
+    public void C18_ConcurrentFirstCallsShareOneSingleton()
+    {
+        foreach (var tag in typeof(object).Assembly.GetExportedTypes().Where(t => t.IsClass && !t.ContainsGenericParameters).Take(100))
+        {
+            var instance = typeof(Single<>).MakeGenericType(tag).GetProperty("Instance")!;
+            var go = false;
+            var got = Enumerable.Range(0, 8).Select(_ => Task.Factory.StartNew(() => { while (!Volatile.Read(ref go)) { } return instance.GetValue(null); }, TaskCreationOptions.LongRunning)).ToArray();
+            Volatile.Write(ref go, true);
+            Assert.Single(Task.WhenAll(got).Result.Distinct());
+        }
     }
 }

@@ -79,6 +79,13 @@ public class DataTests : IDisposable
     }
 
     [Fact]
+    public void D1_TimestampDecimalAndRealReadAsTheirValueTypes()
+    {
+        Assert.Equal((typeof(DateTime), typeof(decimal), typeof(float)),
+            (MySqlDbType.Timestamp.ConvertToCSType(), MySqlDbType.NewDecimal.ConvertToCSType(), MsSqlType.real.GetCSType()));
+    }
+
+    [Fact]
     public void D1_StructuredIsTheDataTableType()
     {
         Assert.Equal(typeof(DataTable), SqlDbType.Structured.ConvertToCSType());

@@ -50,6 +50,28 @@ public class SettingsTests
         finally { if (File.Exists(userFile)) File.Delete(userFile); }
     }
 
+    [Fact]
+    public async Task S1_AppSettingsSetFromAnotherWorkingFolder()
+    {
+        var file = Path.Combine(AppContext.BaseDirectory, "appsettings.json");
+        File.WriteAllText(file, "{\"A\":{\"B\":\"0\"}}");
+        var cwd = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(Path.GetTempPath());
+        try
+        {
+            Assert.Equal("1", await Configs.Instance.AppSettings!.Set("A:B", "1"));
+            var fresh = new JsonConfig { ConfigName = "appsettings.json" };
+            Assert.True(await fresh.Load());
+            Assert.Equal("1", await fresh.Get("A:B"));
+        }
+        finally
+        {
+            Directory.SetCurrentDirectory(cwd);
+            File.Delete(file);
+            File.Delete(GlobalObject.ConfigFolder + "appsettings.json");
+        }
+    }
+
     static string ReadShared(string file)
     {
         if (!File.Exists(file)) return string.Empty;

@@ -1,3 +1,5 @@
+using System.Collections.Concurrent;
+
 namespace Gardavia;
 
 public static partial class GlobalObject
@@ -5,6 +7,6 @@ public static partial class GlobalObject
     /// <summary>
     /// One lock object per singleton type so creating one type never blocks another.
     /// </summary>
-    private static readonly Dictionary<Type, object> LockObjects_Singleton_m = new();
-    private static readonly Dictionary<Type, object> SingletonInstances_m = new();
+    private static readonly ConcurrentDictionary<Type, object> LockObjects_Singleton_m = new();
+    private static readonly ConcurrentDictionary<Type, object> SingletonInstances_m = new();
 }

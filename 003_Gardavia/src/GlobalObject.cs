@@ -13,13 +13,7 @@ public static partial class GlobalObject
     /// <returns>创建的单例对象</returns>
     public static T GetOrAddSingleton<T>(Func<T>? factory = null) where T : class, ISingleton<T>, new()
     {
-        // The lock table is read and written without a lock, so concurrent first calls for a type
-        // can race here.
-        if (!LockObjects_Singleton_m.TryGetValue(typeof(T), out var lockObj))
-        {
-            lockObj = new object();
-            LockObjects_Singleton_m.Add(typeof(T), lockObj);
-        }
+        var lockObj = LockObjects_Singleton_m.GetOrAdd(typeof(T), _ => new object());
 
         lock (lockObj)
         {
@@ -30,7 +24,7 @@ public static partial class GlobalObject
             // Init's return value, not the new object, is stored.
             var t = (factory?.Invoke() ?? new()).Init();
 
-            SingletonInstances_m.Add(typeof(T), t);
+            SingletonInstances_m.TryAdd(typeof(T), t);
 
             return t;
         }

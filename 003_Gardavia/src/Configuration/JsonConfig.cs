@@ -20,9 +20,9 @@ namespace Gardavia.Configuration
         public override async Task<string> Set(string path, string value)
         {
             await base.Set(path, value);
-            // The default file is read again on every Set. If it parses to null, nothing is
-            // written, but the in-memory value has already changed.
-            var defaultConfig = await File.ReadAllTextAsync(DefaultFilePath_m);
+            // The default file is read again on every Set, from the folder Load read it from. If it
+            // parses to null, nothing is written, but the in-memory value has already changed.
+            var defaultConfig = await File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, DefaultFilePath_m));
             var defaultJObject = JsonConvert.DeserializeObject<JObject>(defaultConfig);
             if (defaultJObject == null) return value;
 

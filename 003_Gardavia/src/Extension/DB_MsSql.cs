@@ -305,7 +305,7 @@ namespace Gardavia.Extension
                 result.Add(MsSqlType.smallmoney, typeof(decimal));
                 result.Add(MsSqlType.money, typeof(decimal));
                 result.Add(MsSqlType.@float, typeof(double));
-                result.Add(MsSqlType.real, typeof(double));
+                result.Add(MsSqlType.real, typeof(float));
                 result.Add(MsSqlType.binary, typeof(byte[]));
                 result.Add(MsSqlType.varbinary, typeof(byte[]));
                 result.Add(MsSqlType.timestamp, typeof(byte[]));

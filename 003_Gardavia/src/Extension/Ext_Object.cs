@@ -190,7 +190,7 @@ namespace Gardavia.Extension
 
             var pis = meType.
             GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty)
-            .Where(x => dic.ContainsKey(x.Name)).ToList();
+            .Where(x => x.CanWrite && dic.ContainsKey(x.Name)).ToList();
             foreach (var pi in pis)
             {
                 if (dic[pi.Name] is IDictionary<string, object> childDic)

@@ -130,9 +130,6 @@ namespace Gardavia.Extension
         {
             var tg = new List<TResult>();
 
-            // The source is enumerated twice, once here and once in the loop, so a single-use
-            // sequence loses its first item.
-            if (!me.Any()) return tg;
             foreach (var _item in me)
             {
                 var _tg = Converter(_item);

@@ -86,6 +86,34 @@ public class NetTests
     }
 
     [Fact]
+    public async Task N1_StringSendsItsUtf8Bytes()
+    {
+        using var peer = new EchoPeer();
+        var client = NewTcClient(peer.Port);
+        var got = new ConcurrentQueue<byte>();
+        client.AfterReceiveData += (_, d) => { foreach (var b in d) got.Enqueue(b); };
+        Assert.True(await client.Connect());
+        Assert.True(await client.Send("hé"));
+        Assert.True(await Until(() => got.Count == 3));
+        Assert.Equal(Encoding.UTF8.GetBytes("hé"), got);
+        client.CloseAsync("end", true);
+    }
+
+    [Fact]
+    public async Task N1_InterruptedReconnectTriesMaxTryTimesWhenInterrupted()
+    {
+        using var peer = new EchoPeer();
+        int made = 0;
+        var client = new TcClient(() => Interlocked.Increment(ref made) == 1 ? new TcpClient() : throw new SocketException())
+        { Server = "127.0.0.1", Port = peer.Port, MaxTryTimes = 2, MaxTryTimesWhenInterrupted = 1 };
+        Assert.True(await client.Connect());
+        client.CloseAsync("gone");
+        Assert.True(await Until(() => made >= 2));
+        await Task.Delay(500);
+        Assert.Equal(2, made);
+    }
+
+    [Fact]
     public async Task N1_PeerDropLeadsToReconnect()
     {
         using var peer = new EchoPeer();
@@ -312,5 +340,22 @@ public class NetTests
         cycle.Stop();
         Assert.True(await Until(() => cycle.Final == 1));
         Assert.Equal(1, cycle.Before);
+    }
+
+    [Fact]
+    public async Task N6_WaitUntilEndsOnCancelAndStopsPolling()
+    {
+        using var cts = new CancellationTokenSource(100);
+        var sw = System.Diagnostics.Stopwatch.StartNew();
+        Assert.False(await TaskHelper.WaitUntil(cts.Token, () => sw.ElapsedMilliseconds > 800, -1, 20));
+        Assert.True(sw.ElapsedMilliseconds < 500);
+        Assert.False(await TaskHelper.WaitUntil(cts.Token, () => false, 200));
+        Assert.False(await TaskHelper.WaitUntil(cts.Token, () => true, () => false));
+
+        int calls = 0;
+        Assert.False(await TaskHelper.WaitUntil(default, () => Interlocked.Increment(ref calls) < 0, 200, 20));
+        var after = calls;
+        await Task.Delay(300);
+        Assert.InRange(calls, after, after + 1);
     }
 }

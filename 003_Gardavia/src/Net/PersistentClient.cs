@@ -930,8 +930,8 @@ public abstract class PersistentClient : IDisposable
                     log4netHelper.WriteLog(Level.Error, "检测到断线");
                     this.OnAfterHeartBeatTimeout();//触发在检测心跳超时后ing 事件
 
-                    // 0 disables reconnects, but the cycle itself retries with MaxTryTimes rather
-                    // than MaxTryTimesWhenInterrupted.
+                    // 0 disables reconnects; otherwise the cycle tries MaxTryTimesWhenInterrupted
+                    // times.
                     if (this.ReconnectWhenInterrupted && this.MaxTryTimesWhenInterrupted != 0)
                         await Task.Factory.StartNew(() => this.DoReconnectWhenInterrupted().GetAwaiter(), TaskCreationOptions.LongRunning);
                     break;
@@ -1008,8 +1008,6 @@ public abstract class PersistentClient : IDisposable
         // A fresh source replaces the one Connect or DoTask_Close may have cancelled, so this
         // cycle can be stopped on its own.
         this.CTS_ReconnectWhenInterrupted = new();
-        // Uses MaxTryTimes, so the interrupted-reconnect limit only decides whether a cycle
-        // starts.
-        await Task.Factory.StartNew(() => this.TryConnect(this.MaxTryTimes, this.CTS_ReconnectWhenInterrupted.Token).Result, TaskCreationOptions.LongRunning);
+        await Task.Factory.StartNew(() => this.TryConnect(this.MaxTryTimesWhenInterrupted, this.CTS_ReconnectWhenInterrupted.Token).Result, TaskCreationOptions.LongRunning);
     }
 }

@@ -104,11 +104,11 @@ public class TcClient : PersistentClient
 
 
     /// <summary>
-    /// String messages are not sent by this client and always report success.
+    /// String messages are sent as their UTF-8 bytes.
     /// </summary>
     protected override Task<bool> DoTask_Send(string msg, CancellationToken token = default)
     {
-        return Task.FromResult(true);
+        return DoTask_Send(System.Text.Encoding.UTF8.GetBytes(msg), token);
     }
 
     protected override async Task DoTask_Receive(CancellationToken token = default)

@@ -30,31 +30,29 @@ namespace Gardavia.Tasking
             CancellationTokenSource cts1 = CancellationTokenSource.CreateLinkedTokenSource(cts_Wait.Token, cancellationToken);
             CancellationTokenSource cts_Timeout = new CancellationTokenSource();
             CancellationTokenSource cts2 = CancellationTokenSource.CreateLinkedTokenSource(cts_Timeout.Token, cancellationToken);
-            // The token passed to the Task constructor is only checked before the body starts.
-            // Once the polling loop is running, cancelling cts1 does not stop it, and it keeps
-            // polling until condition() returns true.
+            // The loop itself watches cts1, so it ends as soon as the caller cancels or the wait
+            // has ended, and no token is given to the Task constructor, whose Start would throw.
             var waitTask = new Task<bool>(() =>
             {
                 // If condition throws, waitTask faults and the await rethrows to the caller.
                 // Unlike the DoCycle and WhileDo helpers, nothing here swallows it.
                 while (!condition())
                 {
-                    // Thread.Sleep blocks a thread, which is why LongRunning is used. The thread
+                    // The wait blocks a thread, which is why LongRunning is used. The thread
                     // does not go back to the shared pool while the loop waits.
-                    Thread.Sleep(interval);
+                    if (cts1.Token.WaitHandle.WaitOne(interval)) return false;
                 }
                 return true;
-            }, cts1.Token, TaskCreationOptions.LongRunning);
+            }, TaskCreationOptions.LongRunning);
 
             var timeoutTask = new Task<bool>(() =>
             {
                 // This guard is defensive, because timeoutTask is only started when timeout > 0.
                 if (timeout <= 0) return false;
-                // Sleeping the full timeout ties up a dedicated thread for that time, even after
-                // the condition is met early. Cancelling cts_Timeout does not cut the sleep short.
-                Thread.Sleep(timeout);
+                // Cancelling cts2 cuts the wait short; the result no longer matters then.
+                cts2.Token.WaitHandle.WaitOne(timeout);
                 return true;
-            }, cts2.Token, TaskCreationOptions.LongRunning);
+            }, TaskCreationOptions.LongRunning);
 
             try
             {
@@ -62,9 +60,8 @@ namespace Gardavia.Tasking
 
                 if (timeout <= 0)
                 {
-                    // With no timeout, this await lasts until condition() is true. If the caller
-                    // cancels before the task starts, the await throws TaskCanceledException
-                    // instead of returning false.
+                    // With no timeout, this await lasts until condition() is true or the caller
+                    // cancels.
                     return await waitTask;
                 }
                 else
@@ -86,8 +83,7 @@ namespace Gardavia.Tasking
             }
             finally
             {
-                // Cancelling here only stops tasks that have not started yet. The token sources
-                // are never disposed.
+                // Cancelling here ends both waits. The token sources are never disposed.
                 await cts_Wait.CancelAsync();
                 await cts_Timeout.CancelAsync();
             }
@@ -126,18 +122,17 @@ namespace Gardavia.Tasking
                         return false;
                     }
 
-                    Thread.Sleep(interval);
+                    if (cts1.Token.WaitHandle.WaitOne(interval)) return false;
                 }
                 return true;
-            }, cts1.Token, TaskCreationOptions.LongRunning);
+            }, TaskCreationOptions.LongRunning);
 
-            // As above, this sleep holds a dedicated thread for the full timeout.
             var timeoutTask = new Task<bool>(() =>
             {
                 if (timeout <= 0) return false;
-                Thread.Sleep(timeout);
+                cts2.Token.WaitHandle.WaitOne(timeout);
                 return true;
-            }, cts2.Token, TaskCreationOptions.LongRunning);
+            }, TaskCreationOptions.LongRunning);
 
             try
             {

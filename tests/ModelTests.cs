@@ -39,6 +39,7 @@ public class ModelTests
             """{"PremierTerme":"2024-07-01T00:00:00","ChkChauffageLocateur":true,"ChkChauffageLocataire":true,"Locateur2Nom":" "}""")!;
         Assert.True(status.ChkChauffageLocataire && status.ChkChauffageLocateur);
         Assert.False(status.Landlord2IsVisible);
+        Assert.Null(JsonConvert.DeserializeObject<LeaseSignRequestStatusObject>("""{"PremierTerme":null}""")!.PremierTerme);
         Assert.Equal(5, JsonConvert.DeserializeObject<LeaseSignRequestValidationResult>("""{"Cost":5,"PdfFile":"x"}""")!.Cost);
     }
 

@@ -436,10 +436,7 @@ namespace LeaseSign.Model
         public bool ChkPaiementDeLaSemaine { get; set; }
         public int? ModePaiement { get; set; }
         public bool ChkChequesPostdatesOui { get; set; }
-        /// <summary>
-        /// Not nullable here, unlike on LeaseSignRequest; a null in the JSON fails deserialization.
-        /// </summary>
-        public DateTime PremierTerme { get; set; }
+        public DateTime? PremierTerme { get; set; }
         public string AutreTermesPaiement { get; set; }
         public string ModePaiementAutre { get; set; }
         public string AccesTerrain { get; set; }

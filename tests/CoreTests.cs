@@ -205,6 +205,8 @@ public class CoreTests
         Assert.True(TypeParser.IsKeyword("int"));
         Assert.False(TypeParser.IsKeyword("Int32"));
         Assert.Equal(5, "Friday".GetValue("System.DayOfWeek"));
+        Assert.Null("Someday".GetValue("System.DayOfWeek"));
+        Assert.Equal(typeof(int), TypeParser.TryGetType("int"));
 
         var cache = TypeCache.Instance;
         Assert.Same(cache, TypeCache.Instance);
@@ -243,6 +245,27 @@ public class CoreTests
         Assert.Null(exp.GetInTree("a.b.x"));
     }
 
+    public class Node
+    {
+        public Node? Next { get; set; }
+        public List<int> Items { get; set; } = [1, 2];
+        public object Count { get; set; } = 5;
+    }
+
+    [Fact]
+    public void C3_ToDicSkipsIndexersEndsCyclesKeepsBoxedValues()
+    {
+        var a = new Node();
+        a.Next = new Node { Next = a };
+        var dic = a.ToDic()!;
+        Assert.Equal(5, dic["Count"]);
+        Assert.Equal(2, ((IDictionary<string, object>)dic["Items"])["Count"]);
+        var next = (IDictionary<string, object>)dic["Next"];
+        Assert.Null(((IDictionary<string, object>)next["Next"])["Next"]);
+        Assert.Equal(((object)5, typeof(int)), ((object)(int?)5).GetOriginValueInNullable());
+        Assert.Equal(((object?)null, (Type?)null), ((object)null!).GetOriginValueInNullable());
+    }
+
     [Fact]
     public void C4_JsonHelpers()
     {
@@ -277,6 +300,7 @@ public class CoreTests
     }
 
     public enum Color { [Description("红")] Red = 1, Blue = 2 }
+    public enum Small : byte { A = 1 }
 
     [Fact]
     public void C7_EnumDisplay()
@@ -288,6 +312,8 @@ public class CoreTests
         Assert.Equal(["1 Red 红", "2 Blue Blue"], new EnumVisitor<Color>().ToList().Select(r => $"{r.Value} {r.Name} {r.Description}"));
         var dt = new EnumVisitor<Color>().ToDataTable();
         Assert.Equal(("红", 2L), (dt.Rows[0]["Description"], dt.Rows[1]["Value"]));
+        Assert.Equal(1L, new EnumVisitor<Small>().ToDataTable().Rows[0]["Value"]);
+        Assert.Equal(1, new EnumVisitor<Small>().ToList()[0].Value);
         Assert.Equal(("Blue", "2024-01-02 03:04:05", ""), (Color.Blue.ToString_Fast(), new DateTime(2024, 1, 2, 3, 4, 5).ToString_Fast(), ((object?)null).ToString_Fast()));
     }
 
@@ -310,6 +336,9 @@ public class CoreTests
         Assert.Equal(["4", "3"], h.Lately(2));
         Assert.Equal(["1", "2", "3"], h.ReserveLately(1));
         Assert.Equal(["4"], h.Values);
+        var hc = new HisQueue<int>();
+        Parallel.For(0, 20000, i => hc.Add(i));
+        Assert.Equal(20000, hc.Count);
 
         var root = new TreeNode<string> { Data = "r", LayerNo = 1 };
         var a = new TreeNode<string> { Data = "a", LayerNo = 2 };
@@ -382,6 +411,22 @@ public class CoreTests
         ent.Name.Value = "b";
         Assert.Equal(["Name:>a"], seen);
         Assert.Equal("b", ent.Name.Value);
+    }
+
+    [Fact]
+    public void C10_ConcurrentDequeueReportsTheRemovedItem()
+    {
+        var cq = new NotifyChangeConcurrentQueue<int>();
+        for (int i = 0; i < 20000; i++) cq.Enqueue(i);
+        var reported = new ThreadLocal<int>();
+        cq.ListChanged += e => reported.Value = e.Deleted[0].Value;
+        int wrong = 0;
+        Parallel.For(0, 4, _ =>
+        {
+            while (cq.TryDequeue(out var r))
+                if (reported.Value != r) Interlocked.Increment(ref wrong);
+        });
+        Assert.Equal(0, wrong);
     }
 
     [Fact]

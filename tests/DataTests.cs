@@ -86,6 +86,15 @@ public class DataTests : IDisposable
     }
 
     [Fact]
+    public void D1_GuidTimeSetAndNullableTypesMapped()
+    {
+        Assert.Equal((OracleDbType.Raw, OracleDbType.Raw), (DbType.Guid.ConvertToOracleDbType(), typeof(Guid).ConvertToOracleDbType()));
+        Assert.Equal((OracleDbType.Int32, SqlDbType.Int, MsSqlType.@int, MySqlDbType.Int32),
+            (typeof(int?).ConvertToOracleDbType(), typeof(int?).ConvertToSqlDbType(), typeof(int?).GetMsSqlType(), typeof(int?).ConvertToMySqlDbType()));
+        Assert.Equal((typeof(TimeSpan), typeof(TimeSpan), typeof(string)), (MySqlDbType.Time.ConvertToCSType(), MsSqlType.time.GetCSType(), MySqlDbType.Set.ConvertToCSType()));
+    }
+
+    [Fact]
     public void D1_StructuredIsTheDataTableType()
     {
         Assert.Equal(typeof(DataTable), SqlDbType.Structured.ConvertToCSType());
@@ -144,12 +153,31 @@ public class DataTests : IDisposable
         var d = new DateTime(2024, 1, 2);
         var o = new DateTimeOffset(d, TimeSpan.FromHours(8));
         var t = TimeSpan.FromMinutes(90);
-        Assert.Equal(($"'{d}'", $"'{o}'", $"'{t}'"), (((object)d).ConvertToMsSqlON(), ((object)o).ConvertToMsSqlON(), ((object)t).ConvertToMsSqlON()));
+        Assert.Equal(("'2024-01-02T00:00:00.000'", "'2024-01-02T00:00:00.000+08:00'", "'01:30:00'"), (((object)d).ConvertToMsSqlON(), ((object)o).ConvertToMsSqlON(), ((object)t).ConvertToMsSqlON()));
         var dt = new DataTable();
         dt.Columns.Add("d", typeof(DateTime));
         dt.Rows.Add(d);
-        Assert.Equal($"'{d}'", dt.Rows[0].ConvertToMsSqlON());
+        Assert.Equal("'2024-01-02T00:00:00.000'", dt.Rows[0].ConvertToMsSqlON());
         Assert.Equal("'2024-01-02'", "2024-01-02".ConvertToMsSqlON(SqlDbType.DateTime2));
+    }
+
+    [Fact]
+    public void D2_NumbersAndDatesIgnoreCultureGuidBytesInOrder()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new("de-DE");
+        try
+        {
+            var d = new DateTime(2024, 1, 2, 3, 4, 5);
+            Assert.Equal(("1.5", "1.5", "'2024-01-02T03:04:05.000'", "'2024-01-02T03:04:05.000'"),
+                (((object)1.5m).ConvertToSqlON(), ((object)1.5).ConvertToMsSqlON(), ((object)d).ConvertToSqlON(), ((object)d).ConvertToMsSqlON()));
+            object? v = null;
+            Assert.True("1.5".TryParseSqlON(ref v) && 1.5m.Equals(v));
+            Assert.True("1.5".TryParseMsSqlON(ref v) && 1.5m.Equals(v));
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        var g = Guid.Parse("00112233-4455-6677-8899-aabbccddeeff");
+        Assert.Equal($"'{g}'", Ext_DB.ConvertToSqlON(DbType.Guid, g.ToByteArray()));
     }
 
     [X64Fact]
@@ -307,6 +335,10 @@ public class DataTests : IDisposable
         dt.Columns.Add("Id", typeof(int));
         dt.MergeObservableCollection(new ObservableCollection<Item> { new() { Id = 1 }, new() { Id = 1 } });
         Assert.Equal(2, dt.Rows.Count);
+        var to = dt.Clone();
+        to.Rows.Add(9);
+        dt.Rows[0].CopytoNonPrimary(to.Rows[0]);
+        Assert.Equal(1, to.Rows[0]["Id"]);
     }
 
     [Fact]
@@ -348,6 +380,7 @@ public class DataTests : IDisposable
         Assert.Equal("[c] varchar(50)", Ddl(MsSqlType.varchar, 50));
         Assert.Equal("[c] nvarchar(max)", Ddl(MsSqlType.nvarchar, 5000));
         Assert.Equal("[c] int", Ddl(MsSqlType.@int, 0));
+        Assert.Equal(("[c] char(8000)", "[c] binary(8000)", "[c] nchar(4000)"), (Ddl(MsSqlType.@char, 0), Ddl(MsSqlType.binary, 9000), Ddl(MsSqlType.nchar, 5000)));
         Assert.Equal(MsSqlType.datetime2, (MsSqlType)MsSqlTypeParser.FromName("DateTime2").MsSqlType);
         Assert.Equal(MsSqlType.bigint, (MsSqlType)MsSqlTypeParser.FromName("long").MsSqlType);
     }

@@ -239,13 +239,14 @@ public class NetTests
         var get = await HttpClientHelper.GetResponseString(url + "get", ps: [new("q", "a b&c=中")]);
         Assert.Equal((HttpStatusCode.OK, true), (get.status, get.success));
         Assert.Equal("GET||a b&c=中|no-cache|", get.returnContent);
+        Assert.Null(HttpClientor.Instance.Client.DefaultRequestHeaders.CacheControl);
 
         var file = await HttpClientHelper.MultipartPostFile(url + "up", "a.txt", "file-data"u8.ToArray(), ps: [new("k", "v")]);
         Assert.True(file.success);
         Assert.StartsWith("POST|multipart/form-data; boundary=", file.returnContent);
-        Assert.Contains("name=a.txt", file.returnContent);
+        Assert.Contains("name=a.txt; filename=a.txt", file.returnContent);
         Assert.Contains("file-data", file.returnContent);
-        Assert.Contains("k=v", file.returnContent);
+        Assert.Contains("name=k\r\n\r\nv\r\n", file.returnContent);
 
         var missing = await HttpClientHelper.GetResponseString(url + "missing");
         Assert.Equal((HttpStatusCode.NotFound, false), (missing.status, missing.success));
@@ -304,6 +305,7 @@ public class NetTests
         Assert.True(loop80.Equals((object)new PortEndPoint { EndPoint = new IPEndPoint(IPAddress.Any, 80) }));
         Assert.True(loop80 == new PortEndPoint { EndPoint = new IPEndPoint(IPAddress.Loopback, 0) });
         Assert.True(loop80 != new PortEndPoint { EndPoint = new IPEndPoint(IPAddress.Loopback, 81) });
+        Assert.Contains(loop80, new HashSet<PortEndPoint> { new() { EndPoint = new IPEndPoint(IPAddress.Any, 80) } });
         Assert.False(loop80.Equals(new PortEndPoint { EndPoint = new IPEndPoint(IPAddress.IPv6Loopback, 80) }));
     }
 
@@ -335,8 +337,9 @@ public class NetTests
         Assert.True(timedOut);
 
         var cycle = new CountingCycle();
-        _ = cycle.Start();
+        var loop = cycle.Start();
         Assert.True(await Until(() => cycle.Ticks >= 3));
+        Assert.Same(loop, cycle.Start());
         cycle.Stop();
         Assert.True(await Until(() => cycle.Final == 1));
         Assert.Equal(1, cycle.Before);

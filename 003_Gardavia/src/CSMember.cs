@@ -38,8 +38,8 @@ public class CSMember : IEquatable<CSMember>
     {
         if (obj is null) return false;
         if (ReferenceEquals(this, obj)) return true;
-        // Subclasses of CSMember never compare equal to a CSMember.
-        if (obj.GetType() != typeof(CSMember)) return false;
+        // Both must be of the same type, so a subclass and a CSMember compare alike either way.
+        if (obj.GetType() != GetType()) return false;
         return Equals((CSMember)obj);
     }
 

@@ -46,17 +46,15 @@ public class EnumVisitor<T> : IEnumerable<T>
     {
         var dt = new DataTable();
         dt.Columns.Add("Name");
-        // The column is long, but values are read by casting to int, which throws for enums whose
-        // underlying type is not int.
+        // The column is long, so values of any integral underlying type fit.
         dt.Columns.Add("Value", typeof(long));
         dt.Columns.Add("Description");
         var t = typeof(T);
         foreach (var emKey in Enum.GetValues(t))
         {
             var name = emKey.ToString()!;
-            // Unboxing to int only works when the enum's underlying type is int; byte or long
-            // enums throw InvalidCastException here.
-            var value = (int)emKey;
+            // Converted rather than unboxed, so byte, short or long enums work too.
+            var value = Convert.ToInt64(emKey);
             var description = name;
             var fd = t.GetField(name);
             // Falls back to the member name when there is no Description attribute.
@@ -84,7 +82,7 @@ public class EnumVisitor<T> : IEnumerable<T>
             var item = new EnumRow
             {
                 Name = emKey.ToString()!,
-                Value = (int)emKey
+                Value = Convert.ToInt32(emKey)
             };
             item.Description = item.Name;
             var fd = t.GetField(item.Name);

@@ -26,38 +26,43 @@ public static class TypeParser
     {
         // Filled once on first read, then reused. Keeps only System types of the core library
         // whose C# output has no dot, such as System.Int32 printed as "int".
+        // The first fill runs under a lock, so concurrent first reads wait for one fill.
         get
         {
-            if (m_KeywordMappings.Count != 0)
+            lock (m_KeywordMappings)
             {
+                if (m_KeywordMappings.Count != 0)
+                {
+                    return m_KeywordMappings;
+                }
+
+                var cssam = Assembly.GetAssembly(typeof(string));
+                using CSharpCodeProvider provider = new();
+                foreach (var typeDef in cssam.DefinedTypes)
+                {
+                    if (!string.Equals(typeDef.Namespace, "System"))
+                        continue;
+
+                    System.CodeDom.CodeTypeReference typeRef = new(typeDef);
+                    var typeOutput = provider.GetTypeOutput(typeRef);
+                    // Types without a keyword alias print with their namespace, so the dot drops them.
+                    if (typeOutput.Contains('.'))
+                    {
+                        continue;
+                    }
+                    Trace.WriteLine(typeOutput + " : " + typeDef.FullName);
+
+                    m_KeywordMappings.Add(typeOutput, typeDef.AsType());
+                }
+
                 return m_KeywordMappings;
             }
-
-            var cssam = Assembly.GetAssembly(typeof(string));
-            using CSharpCodeProvider provider = new();
-            foreach (var typeDef in cssam.DefinedTypes)
-            {
-                if (!string.Equals(typeDef.Namespace, "System"))
-                    continue;
-
-                System.CodeDom.CodeTypeReference typeRef = new(typeDef);
-                var typeOutput = provider.GetTypeOutput(typeRef);
-                // Types without a keyword alias print with their namespace, so the dot drops them.
-                if (typeOutput.Contains('.'))
-                {
-                    continue;
-                }
-                Trace.WriteLine(typeOutput + " : " + typeDef.FullName);
-
-                m_KeywordMappings.Add(typeOutput, typeDef.AsType());
-            }
-
-            return m_KeywordMappings;
         }
     }
     /// <summary>
-    /// Tries the exact name in asm first (the core library when null), then compiles typeof(name)
-    /// so the C# compiler resolves keywords and generic syntax. Any failure yields null.
+    /// Tries the exact name in asm first (the core library when null), then the C# keywords, then
+    /// compiles typeof(name) so the C# compiler resolves generic syntax where the runtime can
+    /// compile. Any failure yields null.
     /// </summary>
     public static Type? TryGetType(string TypeName, Assembly? asm = null)
     {
@@ -72,6 +77,7 @@ public static class TypeParser
         catch { }
 
         if (type != null) return type;
+        if (TypeName != null && KeywordMappings.TryGetValue(TypeName, out type)) return type;
 
         try
         {

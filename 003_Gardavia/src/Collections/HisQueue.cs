@@ -39,11 +39,12 @@ namespace Gardavia.Collections
         /// <returns></returns>
         public virtual long Add(params T[] rows)
         {
-            // Returns the id of the last row added, or -1 when rows is empty.
+            // Returns the id of the last row added, or -1 when rows is empty. Ids are taken
+            // atomically, so rows added at the same time from several threads never share one.
             long rtn = -1;
             foreach (var item in rows)
             {
-                rtn = ++id;
+                rtn = Interlocked.Increment(ref id);
                 this.TryAdd(rtn, item);
             }
             return rtn;

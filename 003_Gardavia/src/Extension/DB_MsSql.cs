@@ -252,8 +252,9 @@ namespace Gardavia.Extension
             System.Data.SqlDbType result = System.Data.SqlDbType.NVarChar;
             // The type and each base type are tried by simple Name, not full name, so a type from
             // any namespace whose Name matches a key gets that key's SqlDbType. A subclass of
-            // DataTable reaches the "DataTable" key through BaseType and maps to Structured.
-            for (Type dt = t; dt != null; dt = dt.BaseType)
+            // DataTable reaches the "DataTable" key through BaseType and maps to Structured, and a
+            // Nullable<T> is looked up as its T.
+            for (Type dt = t is null ? t : Nullable.GetUnderlyingType(t) ?? t; dt != null; dt = dt.BaseType)
             {
                 System.Data.SqlDbType sdt;
                 if (htCSToSql.TryGetValue(dt.Name, out sdt))
@@ -293,8 +294,8 @@ namespace Gardavia.Extension
                 result.Add(MsSqlType.smallint, typeof(Int16));
                 result.Add(MsSqlType.@int, typeof(Int32));
                 result.Add(MsSqlType.bigint, typeof(Int64));
-                // time maps to DateTime here, while SqlDbType.Time maps to TimeSpan in htSqlToCS.
-                result.Add(MsSqlType.time, typeof(DateTime));
+                // time is read as TimeSpan, as SqlDbType.Time is in htSqlToCS.
+                result.Add(MsSqlType.time, typeof(TimeSpan));
                 result.Add(MsSqlType.date, typeof(DateTime));
                 result.Add(MsSqlType.smalldatetime, typeof(DateTime));
                 result.Add(MsSqlType.datetime, typeof(DateTime));
@@ -386,7 +387,7 @@ namespace Gardavia.Extension
             // Name, a value type stops after its own name, and an unmatched type returns nvarchar.
             // Both Double and Single map to float, so the reverse lookup through GetCSType gives
             // double.
-            for (Type dt = t; dt != null; dt = dt.BaseType)
+            for (Type dt = t is null ? t : Nullable.GetUnderlyingType(t) ?? t; dt != null; dt = dt.BaseType)
             {
                 MsSqlType mdt;
                 if (htCSToMsSql.TryGetValue(dt.Name, out mdt))

@@ -191,7 +191,7 @@ namespace Gardavia.Extension
                         { MySqlDbType.UByte, typeof(byte) },
                         { MySqlDbType.Date, typeof(DateTime) },
                         { MySqlDbType.DateTime, typeof(DateTime) },
-                        { MySqlDbType.Time, typeof(DateTime) },
+                        { MySqlDbType.Time, typeof(TimeSpan) },
                         { MySqlDbType.Newdate, typeof(DateTime) }, 
                         { MySqlDbType.Timestamp, typeof(DateTime) },
                         { MySqlDbType.Decimal, typeof(decimal) },
@@ -210,7 +210,7 @@ namespace Gardavia.Extension
                         { MySqlDbType.Enum, typeof(long) },
                         { MySqlDbType.Geometry, typeof(MySqlGeometry) },
                         { MySqlDbType.Year, typeof(DateTime) },
-                        { MySqlDbType.Set, typeof(DataTable) }
+                        { MySqlDbType.Set, typeof(string) }
                     };
                 // The .NET type given here is what GetCSType reports, so changing an entry changes
                 // the declared type of every column of that MySQL type.
@@ -237,8 +237,8 @@ namespace Gardavia.Extension
         // ------------------------------------------------------------------------------
         private static Dictionary<Type, MySqlDbType> _htCSToMySql;
         /// <summary>
-        /// Keys are exact Type objects, so lookups match only these types. A subclass, a nullable
-        /// such as int?, or sbyte falls back to VarChar in GetMySqlDbType.
+        /// Keys are exact Type objects, so lookups match only these types; a nullable such as int? is
+        /// looked up as its int. A subclass or sbyte falls back to VarChar in GetMySqlDbType.
         /// </summary>
         protected static Dictionary<Type, MySqlDbType> htCSToMySql
         {
@@ -277,7 +277,7 @@ namespace Gardavia.Extension
             // VarChar is the fallback here, unlike the String fallback of the DbType overload. So
             // an unknown .NET type and an unknown DbType do not end up as the same MySQL type.
             MySqlDbType letype = MySqlDbType.VarChar;
-            if (htCSToMySql.TryGetValue(t, out var letm))
+            if (htCSToMySql.TryGetValue(Nullable.GetUnderlyingType(t) ?? t, out var letm))
             {
                 letype = letm;
             }

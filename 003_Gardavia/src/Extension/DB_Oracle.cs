@@ -126,7 +126,7 @@ public class DB_Oracle
                     { DbType.Currency, OracleDbType.Decimal },
                     { DbType.Double, OracleDbType.Double },
                     { DbType.Single, OracleDbType.Double },
-                    { DbType.Guid, OracleDbType.Byte },
+                    { DbType.Guid, OracleDbType.Raw },
                     { DbType.Xml, OracleDbType.XmlType },
                     { DbType.Object, OracleDbType.Raw },
                 };
@@ -250,7 +250,7 @@ public class DB_Oracle
                 // typeof(byte[]).Name gives "Byte[]", which matches byte arrays only; other arrays
                 // fall through to the default.
                 ht.Add(typeof(byte[]).Name, OracleDbType.Blob);
-                ht.Add("Guid", OracleDbType.Byte);
+                ht.Add("Guid", OracleDbType.Raw);
                 ht.Add("XmlElement", OracleDbType.XmlType);
                 ht.Add("TimeSpan", OracleDbType.IntervalDS);
                 _htCSToOracle = ht;
@@ -260,17 +260,15 @@ public class DB_Oracle
     }
     /// <summary>
     /// Looks up the type by name, then walks up its base types until a match is found. Value types
-    /// stop after one lookup because their bases are never in the table. No match, or a null t,
-    /// gives NVarchar2.
+    /// stop after one lookup because their bases are never in the table. A Nullable&lt;T&gt; is
+    /// looked up as its T. No match, or a null t, gives NVarchar2.
     /// </summary>
     public static OracleDbType GetOracleDbType(Type t)
     {
         var oracleType = OracleDbType.NVarchar2;
-        var frType = t;
+        var frType = t is null ? t : Nullable.GetUnderlyingType(t) ?? t;
         while (frType != null)
         {
-            // A Nullable<int> has the name "Nullable`1" and is a value type, so it never matches
-            // and maps to NVarchar2.
             if (htCSToOracle.TryGetValue(frType.Name, out OracleDbType value))
             {
                 oracleType = value;

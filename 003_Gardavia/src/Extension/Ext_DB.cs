@@ -94,7 +94,7 @@ public static partial class Ext_DB
             case DbType.UInt16:
             case DbType.UInt32:
             case DbType.UInt64:
-            case DbType.VarNumeric: return me.ToString();
+            case DbType.VarNumeric: return ToSqlText(me);
             case DbType.AnsiString:
             case DbType.Date:
             case DbType.DateTime:
@@ -104,10 +104,18 @@ public static partial class Ext_DB
             case DbType.AnsiStringFixedLength:
             case DbType.StringFixedLength:
             case DbType.DateTime2:
-            case DbType.DateTimeOffset: return me.ToString().ConvertToSqlON(DbT); //先转换为文本，重新调用时，将作为文本处理
+            case DbType.DateTimeOffset: return ToSqlText(me).ConvertToSqlON(DbT); //先转换为文本，重新调用时，将作为文本处理
             default: return DBBase.NonSupportedOutType;
         }
     }
+
+    /// <summary> 值的SQL文本: 日期为ISO 8601格式, 数值等按InvariantCulture, 与当前区域设置无关 </summary>
+    internal static string ToSqlText(ValueType me) => me switch
+    {
+        DateTime d => d.ToString("yyyy-MM-ddTHH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture),
+        DateTimeOffset o => o.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz", System.Globalization.CultureInfo.InvariantCulture),
+        _ => Convert.ToString(me, System.Globalization.CultureInfo.InvariantCulture)!
+    };
     #endregion
 
     #region string
@@ -188,18 +196,20 @@ public static partial class Ext_DB
                 result = "0x" + result;
                 break;
             case DbType.Guid:
+                // The first three groups are stored little-endian (as Guid.ToByteArray gives them),
+                // so their bytes are written from the last to the first.
                 result = "'";
-                for (int i = 0; i < 4; i++)
+                for (int i = 3; i >= 0; i--)
                 {
                     result += Convert.ToString(ary[i], 16).PadLeft(2, '0');
                 }
                 result += "-";
-                for (int i = 4; i < 6; i++)
+                for (int i = 5; i >= 4; i--)
                 {
                     result += Convert.ToString(ary[i], 16).PadLeft(2, '0');
                 }
                 result += "-";
-                for (int i = 6; i < 8; i++)
+                for (int i = 7; i >= 6; i--)
                 {
                     result += Convert.ToString(ary[i], 16).PadLeft(2, '0');
                 }
@@ -269,10 +279,11 @@ public static partial class Ext_DB
             case DbType.String:
                 if (me.StartsWith("N", StringComparison.OrdinalIgnoreCase))
                 { me = me[1..]; }
+                if (me.Length < 2) { ret = false; break; }
                 rtn = me.Trim()[1..^1].Replace("''", "'");
                 break;
             case DbType.Int64: rtn = Convert.ToInt64(me); break;
-            case DbType.Decimal: rtn = Convert.ToDecimal(me); break;
+            case DbType.Decimal: rtn = Convert.ToDecimal(me, System.Globalization.CultureInfo.InvariantCulture); break;
             default: ret = false; break;
         }
         return ret;
@@ -372,7 +383,7 @@ public static partial class Ext_DB
         string CmdT = "SELECT Count(*) FROM " + TableName + " WHERE 1=1";
         if (!string.IsNullOrWhiteSpace(Filter))
             CmdT += " AND (" + Filter + ")";
-        DbCommand Command = me.CreateCommand();
+        using DbCommand Command = me.CreateCommand();
         Command.CommandText = CmdT;
         Command.Connection = me;
         Open_Ensure(me);

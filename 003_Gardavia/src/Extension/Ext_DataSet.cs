@@ -337,13 +337,14 @@ namespace Gardavia.Extension
         /// <summary>返回DataTable中非主键列的列名数组</summary>
         public static string[]? GetColNamesNonPrimary(this DataTable dt)
         {
-            string[] pFields = GetColNamesPrimary(dt);
-            // When every column counts as key the difference is zero, so the array is sized to the
-            // full column count and its slots stay null.
+            // A table without a primary key has no key columns, so all its columns are listed
+            // (GetColNamesPrimary would count them all as key).
+            string[] pFields = dt.PrimaryKey.Length == 0 ? [] : GetColNamesPrimary(dt);
             string[] notPFields = new string[dt.Columns.Count - pFields.Length];
+            // Every column is a key column: there is nothing to list.
             if (notPFields.Length == 0)
             {
-                notPFields = new string[dt.Columns.Count];
+                return notPFields;
             }
             var i = 0;
             foreach (DataColumn dc in dt.Columns)
@@ -674,7 +675,8 @@ namespace Gardavia.Extension
             {
                 Columns = GetColNames(dt);
             }
-            foreach (XmlElement xn in xeVRoot.ChildNodes)
+            // Comments and text between the elements are skipped.
+            foreach (XmlElement xn in xeVRoot.ChildNodes.OfType<XmlElement>())
             {
                 if (xn == null) continue;
                 // Each element becomes one row, added before its child elements so parents precede

@@ -22,7 +22,8 @@ public static class Ext_Enum
     {
         Type t = TypeParser.TryGetType(EnumType, asm);
         if (t == null) return null;
-        return (int?)t.GetField(EnumName).GetRawConstantValue();
+        // An undefined member gives null; values of any integral underlying type are converted.
+        return t.GetField(EnumName)?.GetRawConstantValue() is { } v ? Convert.ToInt32(v) : null;
     }
 
     /// <summary> 获取枚举字段描述 </summary>

@@ -20,9 +20,10 @@ namespace Gardavia.Extension
         /// <returns></returns>
         public static (object OriginValue, Type OriginType) GetOriginValueInNullable(this object me)
         {
-            var type = me.GetType();
-            var underlyingType = Nullable.GetUnderlyingType(type);
-            return underlyingType == null ? (null, null) : (GetPropertyValue(me, "Value"), underlyingType);
+            // A Nullable<T> boxes as its T value, or as null when it has no value.
+            var type = me?.GetType();
+            var underlyingType = type == null ? null : Nullable.GetUnderlyingType(type) ?? type;
+            return underlyingType == null ? (null, null) : (me, underlyingType);
         }
 
         /// <summary>
@@ -140,12 +141,13 @@ namespace Gardavia.Extension
             if (me == null) return null;
             var dic = new Dictionary<string, object>();
             var meType = me.GetType();
-            var pis = meType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty);
+            // Indexers need arguments to be read, so they are left out.
+            var pis = meType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty).Where(x => x.GetIndexParameters().Length == 0);
             foreach (var pi in pis)
             {
                 var value = pi.GetValue(me);
-                //value type
-                if (pi.PropertyType.IsValueType)
+                //value type (also a number or date held by an object property)
+                if (pi.PropertyType.IsValueType || value is ValueType)
                 {
                     dic.Add(pi.Name, value);
                     continue;
@@ -158,15 +160,15 @@ namespace Gardavia.Extension
                     dic.Add(pi.Name, strValue);
                     continue;
                 }
-                dic.Add(pi.Name, ToDynamic(value));
+                dic.Add(pi.Name, ToDynamic(value, ApplyTrim, EraseSqlInjection));
             }
 
             var fis = meType.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetField);
             foreach (var fi in fis)
             {
                 var value = fi.GetValue(me);
-                //value type
-                if (fi.FieldType.IsValueType)
+                //value type (also a number or date held by an object field)
+                if (fi.FieldType.IsValueType || value is ValueType)
                 {
                     dic.Add(fi.Name, value);
                     continue;
@@ -179,7 +181,7 @@ namespace Gardavia.Extension
                     dic.Add(fi.Name, strValue);
                     continue;
                 }
-                dic.Add(fi.Name, ToDynamic(value));
+                dic.Add(fi.Name, ToDynamic(value, ApplyTrim, EraseSqlInjection));
             }
             return dic;
         }
@@ -249,53 +251,70 @@ namespace Gardavia.Extension
             }
         }
 
+        /// <summary>
+        /// The objects being converted on this thread, from the outermost down; a reference back to
+        /// one of them is given as null, so a cycle ends there.
+        /// </summary>
+        [ThreadStatic]
+        private static HashSet<object>? ToDynamic_Path_m;
+
         public static dynamic? ToDynamic(this object me, bool ApplyTrim = false, bool EraseSqlInjection = false)
         {
             if (me == null) return null;
-            IDictionary<string, object> dic = new ExpandoObject() as IDictionary<string, object>;
-            var meType = me.GetType();
-            var pis = meType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty);
-            foreach (var pi in pis)
+            var path = ToDynamic_Path_m ??= new(ReferenceEqualityComparer.Instance);
+            if (!path.Add(me)) return null;
+            try
             {
-                var value = pi.GetValue(me);
-                //value type
-                if (pi.PropertyType.IsValueType)
+                IDictionary<string, object> dic = new ExpandoObject() as IDictionary<string, object>;
+                var meType = me.GetType();
+                // Indexers need arguments to be read, so they are left out.
+                var pis = meType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty).Where(x => x.GetIndexParameters().Length == 0);
+                foreach (var pi in pis)
                 {
-                    dic.Add(pi.Name, value);
-                    continue;
+                    var value = pi.GetValue(me);
+                    //value type (also a number or date held by an object property)
+                    if (pi.PropertyType.IsValueType || value is ValueType)
+                    {
+                        dic.Add(pi.Name, value);
+                        continue;
+                    }
+                    //reference type
+                    if (value is string strValue)
+                    {
+                        if (ApplyTrim) strValue = strValue.Trim();
+                        if (EraseSqlInjection) strValue = Ext_DB.EraseSqlInjection(strValue, false, false);
+                        dic.Add(pi.Name, strValue);
+                        continue;
+                    }
+                    dic.Add(pi.Name, value.ToDynamic(ApplyTrim, EraseSqlInjection));
                 }
-                //reference type
-                if (value is string strValue)
-                {
-                    if (ApplyTrim) strValue = strValue.Trim();
-                    if (EraseSqlInjection) strValue = Ext_DB.EraseSqlInjection(strValue, false, false);
-                    dic.Add(pi.Name, strValue);
-                    continue;
-                }
-                dic.Add(pi.Name, value.ToDynamic());
-            }
 
-            var fis = meType.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetField);
-            foreach (var fi in fis)
-            {
-                var value = fi.GetValue(me);
-                //value type
-                if (fi.FieldType.IsValueType)
+                var fis = meType.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetField);
+                foreach (var fi in fis)
                 {
-                    dic.Add(fi.Name, value);
-                    continue;
+                    var value = fi.GetValue(me);
+                    //value type (also a number or date held by an object field)
+                    if (fi.FieldType.IsValueType || value is ValueType)
+                    {
+                        dic.Add(fi.Name, value);
+                        continue;
+                    }
+                    //reference type
+                    if (value is string strValue)
+                    {
+                        if (ApplyTrim) strValue = strValue.Trim();
+                        if (EraseSqlInjection) strValue = Ext_DB.EraseSqlInjection(strValue, false, false);
+                        dic.Add(fi.Name, strValue);
+                        continue;
+                    }
+                    dic.Add(fi.Name, value.ToDynamic(ApplyTrim, EraseSqlInjection));
                 }
-                //reference type
-                if (value is string strValue)
-                {
-                    if (ApplyTrim) strValue = strValue.Trim();
-                    if (EraseSqlInjection) strValue = Ext_DB.EraseSqlInjection(strValue, false, false);
-                    dic.Add(fi.Name, strValue);
-                    continue;
-                }
-                dic.Add(fi.Name, value.ToDynamic());
+                return dic;
             }
-            return dic;
+            finally
+            {
+                path.Remove(me);
+            }
         }
         public static void FromDynamic(this object me, ExpandoObject dic) => me.FromDic(dic as IDictionary<string, object>);
 

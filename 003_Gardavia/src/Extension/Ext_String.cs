@@ -78,14 +78,13 @@ public static partial class Ext_String
     /// <param name="me"></param>
     public static string XmlDecode(this string me)
     {
-        // "&amp;" is decoded first, so "&amp;lt;" becomes "<" rather than "&lt;". This does not
-        // exactly undo XmlEncode.
+        // "&amp;" is decoded last, so "&amp;lt;" becomes "&lt;" and XmlEncode is undone exactly.
         return me
-            .Replace("&amp;", "&")
             .Replace("&quot;", "\"")
             .Replace("&apos;", "'")
             .Replace("&lt;", "<")
-            .Replace("&gt;", ">");
+            .Replace("&gt;", ">")
+            .Replace("&amp;", "&");
     }
 
     /// <summary>

@@ -345,7 +345,7 @@ namespace Gardavia.Extension
                         case SqlDbType.Real:
                         case SqlDbType.SmallInt:
                         case SqlDbType.TinyInt:
-                            return me.ToString();
+                            return Ext_DB.ToSqlText(me);
                         case SqlDbType.Char:
                         case SqlDbType.DateTime:
                         case SqlDbType.DateTime2:
@@ -358,10 +358,10 @@ namespace Gardavia.Extension
                         case SqlDbType.SmallDateTime:
                         case SqlDbType.Text:
                         case SqlDbType.VarChar:
-                            // Values going to text, date or guid columns are rendered with
-                            // ToString and then quoted by the string overload, so the format
-                            // depends on the current culture.
-                            return me.ToString().ConvertToMsSqlON(sdt);
+                            // Values going to text, date or guid columns are rendered as text,
+                            // dates in the ISO 8601 form and numbers with the invariant culture,
+                            // and then quoted by the string overload.
+                            return Ext_DB.ToSqlText(me).ConvertToMsSqlON(sdt);
                         case SqlDbType.Image:
                         case SqlDbType.Timestamp:
                         case SqlDbType.Udt:
@@ -639,14 +639,15 @@ namespace Gardavia.Extension
                         me = vals.Substring(1, vals.Length - 1);
                     }
                     // The outer quotes are cut and doubled quotes restored, which undoes the
-                    // escaping done when writing a literal.
+                    // escaping done when writing a literal; a lone quote is no literal.
+                    if (me.Length < 2) { ret = false; break; }
                     rtn = me.Trim().Substring(1, me.Length - 2).Replace("''", "'");
                     break;
                 case SqlDbType.BigInt:
                     rtn = Convert.ToInt64(me);
                     break;
                 case SqlDbType.Decimal:
-                    rtn = Convert.ToDecimal(me);
+                    rtn = Convert.ToDecimal(me, System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 default:
                     // Unrecognised text such as bare words is reported as a failed parse and rtn

@@ -89,8 +89,9 @@ namespace Gardavia.GardaviaMath
                 return range.Min;
             }
             // Exclusive ends become the inclusive lower and exclusive upper bounds that Next
-            // expects: (3,7] becomes Next(4,8). Max + 1 wraps when Max is int.MaxValue.
-            return RandomInt(range.IncludeMin ? range.Min : range.Min + 1, range.IncludeMax ? range.Max + 1 : range.Max);
+            // expects: (3,7] becomes Next(4,8). The bounds are taken as long, so Max + 1 does not
+            // wrap when Max is int.MaxValue.
+            return (int)RandomLong(range.IncludeMin ? range.Min : range.Min + 1L, range.IncludeMax ? range.Max + 1L : range.Max);
         }
 
         /// <summary>
@@ -119,9 +120,9 @@ namespace Gardavia.GardaviaMath
             {
                 return range.Min;
             }
-            // float.Epsilon is the smallest subnormal, so adding it leaves any normal-sized bound
-            // unchanged; (1,2) gives the same call as [1,2).
-            return RandomFloat(range.IncludeMin ? range.Min : range.Min + float.Epsilon, range.IncludeMax ? range.Max + float.Epsilon : range.Max);
+            // An open lower end moves to the next float up, so the bound itself is never returned;
+            // a closed upper end moves up the same way, so the bound can be.
+            return RandomFloat(range.IncludeMin ? range.Min : MathF.BitIncrement(range.Min), range.IncludeMax ? MathF.BitIncrement(range.Max) : range.Max);
         }
 
         /// <summary>
@@ -135,8 +136,8 @@ namespace Gardavia.GardaviaMath
             {
                 return range.Min;
             }
-            // Same as the float overload: double.Epsilon changes only bounds very near zero.
-            return RandomDouble(range.IncludeMin ? range.Min : range.Min + double.Epsilon, range.IncludeMax ? range.Max + double.Epsilon : range.Max);
+            // Same as the float overload, with the next double.
+            return RandomDouble(range.IncludeMin ? range.Min : Math.BitIncrement(range.Min), range.IncludeMax ? Math.BitIncrement(range.Max) : range.Max);
         }
 
         /// <summary>

@@ -80,13 +80,13 @@ namespace Gardavia.Net
                 var response = await HttpClientor.Instance.Client.SendAsync(request, cancellationToken);
                 var success = response.IsSuccessStatusCode;
                 string rsp = string.Empty;
-                // A body that cannot be read leaves the content empty but still reports the real
-                // status code.
+                // A body that cannot be read leaves the content empty and the call failed, but still
+                // reports the real status code.
                 try
                 {
                     rsp = await response.Content.ReadAsStringAsync(cancellationToken);
                 }
-                catch { }
+                catch { success = false; }
                 // A response that succeeded is still reported as failed if cancellation was
                 // requested after it arrived.
                 return (rsp, response.StatusCode, success && !cancellationToken.IsCancellationRequested);
@@ -119,10 +119,6 @@ namespace Gardavia.Net
                 encodeQuery ??= Encoder.UrlEncode;
                 encodingForm ??= Encoding.UTF8;
                 encodeForm ??= Encoder.UrlEncode;
-                // This changes the shared client's default headers, so it affects every request
-                // sent through that client, including those in flight on other threads, not just
-                // this call.
-                HttpClientor.Instance.CacheDisabled = disableCache;
                 HttpRequestMessage request;
                 // Any method other than POST is sent as GET, with the parameters moved into the
                 // query string.
@@ -153,6 +149,9 @@ namespace Gardavia.Net
                     url = url.UrlAddParams(ps, encodingQuery, encodeQuery);
                     request = new(HttpMethod.Get, url);
                 }
+                // Cache-Control goes on this request alone; the shared client's default headers,
+                // which other threads' requests read, are left as they are.
+                if (disableCache) request.Headers.CacheControl = new CacheControlHeaderValue { NoCache = true };
                 await WriteLog(request, cancellationToken);
                 var response = await HttpClientor.Instance.Client.SendAsync(request, cancellationToken);
                 var success = response.IsSuccessStatusCode;
@@ -161,7 +160,7 @@ namespace Gardavia.Net
                 {
                     rsp = await response.Content.ReadAsStringAsync(cancellationToken);
                 }
-                catch { }
+                catch { success = false; }
                 return (rsp, response.StatusCode, success && !cancellationToken.IsCancellationRequested);
             }
             catch (Exception ex)
@@ -187,21 +186,21 @@ namespace Gardavia.Net
                 headers ??= new List<KeyValuePair<string, string>>();
                 encodingForm ??= Encoding.UTF8;
                 encodeForm ??= Encoder.UrlEncode;
+                // The file part is named after the upload and carries it as its file name.
                 MultipartFormDataContent form = new()
                 {
                     {
-                        new ByteArrayContent(fileContent), encodeForm.Invoke(uploadName, encodingForm)
+                        new ByteArrayContent(fileContent), encodeForm.Invoke(uploadName, encodingForm), uploadName
                     }
                 };
                 HttpRequestMessage request = new(HttpMethod.Post, url)
                 {
                     Content = form
                 };
-                // Form fields are added as a single extra part after the file, and only when there
-                // is at least one field.
+                // Each form field is added after the file as a part of its own, named by its key.
                 if (ps.Count != 0)
                 {
-                    form.Add(new PostContent(ps, encodingForm, encodeForm));
+                    foreach (var p in ps) form.Add(new StringContent(p.Value, encodingForm), p.Key);
                 }
                 foreach (var header in headers)
                 {
@@ -218,7 +217,7 @@ namespace Gardavia.Net
                 {
                     rsp = await response.Content.ReadAsStringAsync(cancellationToken);
                 }
-                catch { }
+                catch { success = false; }
                 return (rsp, response.StatusCode, success && !cancellationToken.IsCancellationRequested);
             }
             catch (Exception ex)

@@ -310,8 +310,11 @@ public abstract class PersistentClient : IDisposable
             return (false, true);
 
         }
-        catch
+        catch (Exception ex)
         {
+            // An attempt that throws is logged and reported through AfterConnectError.
+            log4netHelper.WriteException(ex);
+            this.OnAfterConnectError(ex);
             return (false, false);
         }
     }
@@ -937,8 +940,8 @@ public abstract class PersistentClient : IDisposable
                     break;
                 }
 
-                // A heartbeat is sent only when nothing was active for interval seconds; sent
-                // heartbeats do not update LastActiveTime here.
+                // A heartbeat is sent only when nothing was active for interval seconds; a sent
+                // heartbeat counts as activity.
                 if (this.LastActiveTime.AddSeconds(interval) <= DateTime.Now)
                 {
                     bool sent = false;
@@ -962,6 +965,10 @@ public abstract class PersistentClient : IDisposable
                     if (!sent)
                     {
                         this.CloseAsync("心跳检测超时,明确关闭一下。");  //一定不能用wait要不会死锁
+                    }
+                    else
+                    {
+                        this.LastActiveTime = DateTime.Now;//活跃时间
                     }
                 }
             }
@@ -1001,13 +1008,15 @@ public abstract class PersistentClient : IDisposable
     /// </summary>
     protected virtual async Task DoReconnectWhenInterrupted()
     {
+        // A fresh source replaces the one Connect or DoTask_Close may have cancelled, so this
+        // cycle can be stopped on its own; it is made before the delay, so a close or connect
+        // during the delay stops this cycle too.
+        this.CTS_ReconnectWhenInterrupted = new();
+        var token = this.CTS_ReconnectWhenInterrupted.Token;
         // The short delay lets the close started by the failing heartbeat begin before
         // reconnecting.
         await Task.Delay(200);
         log4netHelper.WriteLog(Level.Info, $"开始重连,最大重连次数[{MaxTryTimesWhenInterrupted}]");
-        // A fresh source replaces the one Connect or DoTask_Close may have cancelled, so this
-        // cycle can be stopped on its own.
-        this.CTS_ReconnectWhenInterrupted = new();
-        await Task.Factory.StartNew(() => this.TryConnect(this.MaxTryTimesWhenInterrupted, this.CTS_ReconnectWhenInterrupted.Token).Result, TaskCreationOptions.LongRunning);
+        await Task.Factory.StartNew(() => this.TryConnect(this.MaxTryTimesWhenInterrupted, token).Result, TaskCreationOptions.LongRunning);
     }
 }

@@ -45,9 +45,9 @@ public class PortEndPoint : IEquatable<PortEndPoint>
     /// <returns></returns>
     public override int GetHashCode()
     {
-        // Wildcard endpoints hash differently from the endpoints they match, so hash-based
-        // collections will not find them as equal.
-        return EndPoint.Address.GetHashCode() ^ EndPoint.Port.GetHashCode();
+        // A wildcard address or port 0 equals any address or port, so neither can feed the hash:
+        // every endpoint hashes alike and Equals decides in hash-based collections.
+        return 0;
     }
     /// <summary>
     /// 指示指定的 System.Object 是否等于当前 System.Object。
@@ -62,8 +62,8 @@ public class PortEndPoint : IEquatable<PortEndPoint>
         if (ReferenceEquals(this, obj))
             return true;
 
-        // Exact type check, so a derived instance never equals a base one through this overload.
-        if (obj.GetType() != typeof(PortEndPoint))
+        // Both must be of the same type, so a derived and a base instance compare alike either way.
+        if (obj.GetType() != GetType())
             return false;
         return Equals((PortEndPoint)obj);
     }

@@ -91,19 +91,24 @@ public class NotifyChangeConcurrentQueue<T> : ConcurrentQueue<T>
     /// <inheritdoc/>
     public new bool TryDequeue(out T result)
     {
-        // Peeking first lets handlers see the item before removal; an empty queue returns false
-        // without raising either event.
-        if (!TryPeek(out result)) return false;
-        var arg = new NotifyChangeConcurrentQueueEventArgs<T>(this) { ChangeType = System.ComponentModel.ListChangedType.ItemDeleted };
-        // No index is recorded because a dequeued item is always taken from the head.
-        arg.Deleted.Add(new ListItemChanged<T> {Value=result });
-        if (OnListChanging(arg)) return false;
-        // Another thread may take the item between the peek and this call; then false is returned
-        // and no after-change event is raised.
-        if (!base.TryDequeue(out result)) return false;
-        OnListChanged(arg);
-        return true;
+        // The peek and the dequeue run under one lock, so another TryDequeue cannot take the
+        // peeked item in between and the events report the item that is removed.
+        lock (DequeueLock_m)
+        {
+            // Peeking first lets handlers see the item before removal; an empty queue returns
+            // false without raising either event.
+            if (!TryPeek(out result)) return false;
+            var arg = new NotifyChangeConcurrentQueueEventArgs<T>(this) { ChangeType = System.ComponentModel.ListChangedType.ItemDeleted };
+            // No index is recorded because a dequeued item is always taken from the head.
+            arg.Deleted.Add(new ListItemChanged<T> {Value=result });
+            if (OnListChanging(arg)) return false;
+            if (!base.TryDequeue(out result)) return false;
+            OnListChanged(arg);
+            return true;
+        }
     }
+
+    private readonly object DequeueLock_m = new();
 
     #endregion
 }

@@ -179,8 +179,8 @@ public class NotifyChangeList<T> : List<T>
                 e.Deleted.Add(new ListItemChanged<T>() { Index = i, Value = this[i] });
             }
         }
-        // With no match, or on cancel, the planned count is returned although nothing was removed.
-        if (e.Deleted.Count == 0 || OnListChanging(e)) return e.Deleted.Count;
+        // With no match, or on cancel, nothing is removed and 0 is returned.
+        if (e.Deleted.Count == 0 || OnListChanging(e)) return 0;
         // Removing from the highest index down keeps the lower recorded indexes valid; removing
         // upward would shift them.
         for (int i = e.Deleted.Count - 1; i >= 0; i--)

@@ -115,8 +115,8 @@ public virtual Task Start(TaskCreationOptions creationOptions = TaskCreationOpti
         if (CTask == null || CTask.IsCompleted)
         {
             // With an async delegate, StartNew's task completes once CycleWork hands back its own
-            // task, not when the loop ends; CTask holds that outer task.
-            CTask = Task.Factory.StartNew(() => this.CycleWork(), TokenSource.Token, creationOptions, TaskScheduler.Default);
+            // task; Unwrap gives the task of the loop itself, which CTask holds until the loop ends.
+            CTask = Task.Factory.StartNew(() => this.CycleWork(), TokenSource.Token, creationOptions, TaskScheduler.Default).Unwrap();
         }
         return CTask;
     }

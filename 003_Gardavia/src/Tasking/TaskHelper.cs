@@ -631,11 +631,10 @@ namespace Gardavia.Tasking
                 {
                     if (token.IsCancellationRequested) return false;
                     bool doSuccess = await TaskHelper<bool>.TryTask(doTask);
-                    // The timeout is checked after doTask but before stopCondition is checked
-                    // again. So a doTask that meets the condition in the last round still ends as
-                    // a failure with isTimeout true.
+                    // The timeout is checked after doTask; stopCondition is checked once more
+                    // then, so a doTask that meets the condition in the last round still succeeds.
                     isTimeout = IsTimeout(beginTime, DateTime.Now, Timeout);
-                    if (isTimeout) break;
+                    if (isTimeout) { isSuccess = await TaskHelper<bool>.TryTask(stopCondition); break; }
                     // knit with a failed doTask retries at once, with no delay. Example: with knit
                     // true and a doTask that always fails, the loop spins as fast as doTask
                     // returns until the Timeout.
@@ -687,7 +686,7 @@ namespace Gardavia.Tasking
                     if (token.IsCancellationRequested) return false;
                     bool doSuccess = await TaskHelper<bool>.TryTask(doTask);
                     isTimeout = IsTimeout(beginTime, DateTime.Now, Timeout);
-                    if (isTimeout) break;
+                    if (isTimeout) { isSuccess = TaskHelper<bool>.TryFunc(stopCondition); break; }
                     if (!doSuccess && knit) continue;
                     await Task.Delay(Interval, token);
                 }
@@ -730,7 +729,7 @@ namespace Gardavia.Tasking
                     if (token.IsCancellationRequested) return false;
                     bool doSuccess = TaskHelper<bool>.TryFunc(doFunc);
                     isTimeout = IsTimeout(beginTime, DateTime.Now, Timeout);
-                    if (isTimeout) break;
+                    if (isTimeout) { isSuccess = TaskHelper<bool>.TryFunc(stopCondition); break; }
                     if (!doSuccess && knit) continue;
                     await Task.Delay(Interval, token);
                 }

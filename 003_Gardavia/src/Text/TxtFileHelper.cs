@@ -76,9 +76,10 @@ public static class TxtFileHelper
                 return;
             }
             // The whole file is read into memory, then overwritten in place. A cancellation
-            // exception is not caught and reaches the caller.
+            // exception is not caught and reaches the caller. Once the write has begun it is not
+            // cancelled, so the file is never left cut short.
             string text = await File.ReadAllTextAsync(result.FullFileNameWithoutExt + result.FileExt, detected.Encoding, token);
-            await File.WriteAllTextAsync(result.FullFileNameWithoutExt + result.FileExt, text, encoding, token);
+            await File.WriteAllTextAsync(result.FullFileNameWithoutExt + result.FileExt, text, encoding);
             if (token.IsCancellationRequested)
                 return;
             result.Success = true;

@@ -23,11 +23,12 @@ public static class NateScarlet_HolidayCn
         var url2 = $"https://fastly.jsdelivr.net/gh/NateScarlet/holiday-cn@master/{nextYear}.json";
 
         HttpClientor.Instance.CacheDisabled = true;
-        // Requests run one after another; a body that yields no days list adds nothing.
+        // Requests run one after another; a failed request (such as a year not yet published) or a
+        // body that yields no days list adds nothing.
         var rsp1 = await HttpClientor.Instance.Client.GetAsync(url1);
         var rsp2 = await HttpClientor.Instance.Client.GetAsync(url2);
-        var json1 = await rsp1.Content.ReadAsStringAsync();
-        var json2 = await rsp2.Content.ReadAsStringAsync();
+        var json1 = rsp1.IsSuccessStatusCode ? await rsp1.Content.ReadAsStringAsync() : string.Empty;
+        var json2 = rsp2.IsSuccessStatusCode ? await rsp2.Content.ReadAsStringAsync() : string.Empty;
 
         var json_rsp1 = JsonConvert.DeserializeObject<Json_Response>(json1);
         var json_rsp2 = JsonConvert.DeserializeObject<Json_Response>(json2);

@@ -58,14 +58,15 @@ namespace Gardavia.DB.MsSql
             }
             else if (MsSqlType == MsSqlType.@char || MsSqlType == MsSqlType.varchar || MsSqlType == MsSqlType.binary || MsSqlType == MsSqlType.varbinary)
             {
-                // Byte types hold at most 8000. Length 9000 becomes varchar(max).
-                return MsSqlType.GetName() + "(" + (Length <= 0 || Length > 8000 ? "max" : Length.ToString()) + ")";
+                // Byte types hold at most 8000. Length 9000 becomes varchar(max), or char(8000) for
+                // the fixed-length types, which have no max form.
+                return MsSqlType.GetName() + "(" + (Length <= 0 || Length > 8000 ? (MsSqlType == MsSqlType.@char || MsSqlType == MsSqlType.binary ? "8000" : "max") : Length.ToString()) + ")";
             }
             else if (MsSqlType == MsSqlType.nchar || MsSqlType == MsSqlType.nvarchar)
             {
                 // Unicode types hold half that, 4000 characters, because each character takes two
-                // bytes.
-                return MsSqlType.GetName() + "(" + (Length <= 0 || Length > 4000 ? "max" : Length.ToString()) + ")";
+                // bytes; nchar has no max form, so its widest is nchar(4000).
+                return MsSqlType.GetName() + "(" + (Length <= 0 || Length > 4000 ? (MsSqlType == MsSqlType.nchar ? "4000" : "max") : Length.ToString()) + ")";
             }
             else
                 return MsSqlType.GetName() ?? "nvarchar(max)";

@@ -15,7 +15,7 @@ namespace Gardavia.Security.Cryptography
         /// <returns></returns>
         public static byte[] FormatKey(byte[] aesKey)
         {
-            Aes aes = Aes.Create();
+            using Aes aes = Aes.Create();
             return SymmetricAlgorithmHelper.FormatKey(aesKey, aes.KeySize);
         }
 
@@ -28,7 +28,7 @@ namespace Gardavia.Security.Cryptography
         {
             // The IV is resized with FormatKey to the 128-bit AES block size. The same helper
             // serves both the key and the IV.
-            Aes aes = Aes.Create();
+            using Aes aes = Aes.Create();
             return SymmetricAlgorithmHelper.FormatKey(aesIV, aes.BlockSize);
         }
 
@@ -46,7 +46,7 @@ namespace Gardavia.Security.Cryptography
             // The key and IV are set after Mode and Padding are chosen, and both go through the
             // format helpers before use. Decryption needs the same key, IV, mode and padding that
             // were used for encryption.
-            Aes aes = Aes.Create();
+            using Aes aes = Aes.Create();
             aes.Mode = cipherMode;
             aes.Padding = paddingMode;
             aes.Key = FormatKey(Key);
@@ -65,7 +65,7 @@ namespace Gardavia.Security.Cryptography
         /// <param name="paddingMode">补码模式，默认PKCS7</param>
         public static void DecryptFile(string inName, string outName, byte[] Key, byte[] IV, CipherMode cipherMode = CipherMode.CBC, PaddingMode paddingMode = PaddingMode.PKCS7)
         {
-            Aes aes = Aes.Create();
+            using Aes aes = Aes.Create();
             aes.Mode = cipherMode;
             aes.Padding = paddingMode;
             aes.Key = FormatKey(Key);
@@ -84,7 +84,7 @@ namespace Gardavia.Security.Cryptography
         /// <returns>密文</returns>
         public static string EncryptString(string PlainText, byte[] Key, byte[] IV, CipherMode cipherMode = CipherMode.CBC, PaddingMode paddingMode = PaddingMode.PKCS7)
         {
-            Aes aes = Aes.Create();
+            using Aes aes = Aes.Create();
             aes.Mode = cipherMode;
             aes.Padding = paddingMode;
             aes.Key = FormatKey(Key);
@@ -104,7 +104,7 @@ namespace Gardavia.Security.Cryptography
         /// <returns>明文</returns>
         public static string DecryptString(string CypherText, byte[] Key, byte[] IV, CipherMode cipherMode = CipherMode.CBC, PaddingMode paddingMode = PaddingMode.PKCS7)
         {
-            Aes aes = Aes.Create();
+            using Aes aes = Aes.Create();
             aes.Mode = cipherMode;
             aes.Padding = paddingMode;
             aes.Key = FormatKey(Key);

@@ -39,7 +39,7 @@ public class RSAHelper
 		RSA rsa = RSA.Create();
 		rsa.FromXmlString(xmlString);
 
-		FileStream inputFile = new FileStream(inName, FileMode.Open, FileAccess.Read);
+		using FileStream inputFile = new FileStream(inName, FileMode.Open, FileAccess.Read);
 		using (FileStream outputFile = new FileStream(outName, FileMode.OpenOrCreate, FileAccess.Write))
 		{
 			outputFile.SetLength(0);
@@ -67,7 +67,7 @@ public class RSAHelper
 		RSA rsa = RSA.Create();
 		rsa.FromXmlString(xmlString);
 
-		FileStream inputFile = new FileStream(inName, FileMode.Open, FileAccess.Read);
+		using FileStream inputFile = new FileStream(inName, FileMode.Open, FileAccess.Read);
 		using (FileStream outputFile = new FileStream(outName, FileMode.OpenOrCreate, FileAccess.Write))
 		{
 			outputFile.SetLength(0);

@@ -1,5 +1,5 @@
 // Plain stand-in for Mono.Android (the Android host's runtime), so that the generated resource
-// class of 001_GARDAVIADroid compiles off Android. It does nothing.
+// class of GARDAVIA.Droid compiles off Android. It does nothing.
 namespace Android.Runtime;
 
 public static class ResourceIdManager

@@ -25,12 +25,12 @@ namespace Gardavia.Tasking
             int interval = 40)
         {
             CancellationTokenSource cts_Wait = new CancellationTokenSource();
-            // cts1 joins the caller's token with a private source, so the finally block can stop
+            // cts_WaitLinked joins the caller's token with a private source, so the finally block can stop
             // waitTask before it starts even when the caller never cancels.
-            CancellationTokenSource cts1 = CancellationTokenSource.CreateLinkedTokenSource(cts_Wait.Token, cancellationToken);
+            CancellationTokenSource cts_WaitLinked = CancellationTokenSource.CreateLinkedTokenSource(cts_Wait.Token, cancellationToken);
             CancellationTokenSource cts_Timeout = new CancellationTokenSource();
-            CancellationTokenSource cts2 = CancellationTokenSource.CreateLinkedTokenSource(cts_Timeout.Token, cancellationToken);
-            // The loop itself watches cts1, so it ends as soon as the caller cancels or the wait
+            CancellationTokenSource cts_TimeoutLinked = CancellationTokenSource.CreateLinkedTokenSource(cts_Timeout.Token, cancellationToken);
+            // The loop itself watches cts_WaitLinked, so it ends as soon as the caller cancels or the wait
             // has ended, and no token is given to the Task constructor, whose Start would throw.
             var waitTask = new Task<bool>(() =>
             {
@@ -40,7 +40,7 @@ namespace Gardavia.Tasking
                 {
                     // The wait blocks a thread, which is why LongRunning is used. The thread
                     // does not go back to the shared pool while the loop waits.
-                    if (cts1.Token.WaitHandle.WaitOne(interval)) return false;
+                    if (cts_WaitLinked.Token.WaitHandle.WaitOne(interval)) return false;
                 }
                 return true;
             }, TaskCreationOptions.LongRunning);
@@ -49,8 +49,8 @@ namespace Gardavia.Tasking
             {
                 // This guard is defensive, because timeoutTask is only started when timeout > 0.
                 if (timeout <= 0) return false;
-                // Cancelling cts2 cuts the wait short; the result no longer matters then.
-                cts2.Token.WaitHandle.WaitOne(timeout);
+                // Cancelling cts_TimeoutLinked cuts the wait short; the result no longer matters then.
+                cts_TimeoutLinked.Token.WaitHandle.WaitOne(timeout);
                 return true;
             }, TaskCreationOptions.LongRunning);
 
@@ -106,9 +106,9 @@ namespace Gardavia.Tasking
             int interval = 40)
         {
             CancellationTokenSource cts_Wait = new CancellationTokenSource();
-            CancellationTokenSource cts1 = CancellationTokenSource.CreateLinkedTokenSource(cts_Wait.Token, cancellationToken);
-            CancellationTokenSource cts_cts_Timeout = new CancellationTokenSource();
-            CancellationTokenSource cts2 = CancellationTokenSource.CreateLinkedTokenSource(cts_cts_Timeout.Token, cancellationToken);
+            CancellationTokenSource cts_WaitLinked = CancellationTokenSource.CreateLinkedTokenSource(cts_Wait.Token, cancellationToken);
+            CancellationTokenSource cts_Timeout = new CancellationTokenSource();
+            CancellationTokenSource cts_TimeoutLinked = CancellationTokenSource.CreateLinkedTokenSource(cts_Timeout.Token, cancellationToken);
             // Same as the overload above, except that premise is checked after every failed
             // condition check, so the wait can end early with false.
             var waitTask = new Task<bool>(() =>
@@ -122,7 +122,7 @@ namespace Gardavia.Tasking
                         return false;
                     }
 
-                    if (cts1.Token.WaitHandle.WaitOne(interval)) return false;
+                    if (cts_WaitLinked.Token.WaitHandle.WaitOne(interval)) return false;
                 }
                 return true;
             }, TaskCreationOptions.LongRunning);
@@ -130,7 +130,7 @@ namespace Gardavia.Tasking
             var timeoutTask = new Task<bool>(() =>
             {
                 if (timeout <= 0) return false;
-                cts2.Token.WaitHandle.WaitOne(timeout);
+                cts_TimeoutLinked.Token.WaitHandle.WaitOne(timeout);
                 return true;
             }, TaskCreationOptions.LongRunning);
 
@@ -160,7 +160,7 @@ namespace Gardavia.Tasking
             finally
             {
                 await cts_Wait.CancelAsync();
-                await cts_cts_Timeout.CancelAsync();
+                await cts_Timeout.CancelAsync();
             }
         }
 

@@ -61,25 +61,25 @@ public static class NateScarlet_HolidayCn
 
         // Files are tried in list order and the first one listing the date decides. Missing files
         // and files whose encoding is not detected are skipped.
-        foreach (var csvFullFileName in jsonFiles)
+        foreach (var jsonFullFileName in jsonFiles)
         {
-            if (!File.Exists(csvFullFileName))
+            if (!File.Exists(jsonFullFileName))
             {
                 continue;
             }
             // Split so TxtTaskResult rebuilds the path as FullFileNameWithoutExt + FileExt, which
             // needs the trailing separator.
-            var fd = Path.GetDirectoryName(csvFullFileName)!;
-            var fileName = Path.GetFileName(csvFullFileName);
+            var directory = Path.GetDirectoryName(jsonFullFileName)!;
+            var fileName = Path.GetFileName(jsonFullFileName);
             var fileNameWithoutExt = Path.GetFileNameWithoutExtension(fileName);
-            if (!fd.EndsWith(Path.DirectorySeparatorChar))
+            if (!directory.EndsWith(Path.DirectorySeparatorChar))
             {
-                fd += Path.DirectorySeparatorChar;
+                directory += Path.DirectorySeparatorChar;
             }
             var result = new TxtTaskResult
             {
                 FileNameWithoutExt = fileNameWithoutExt,
-                FullFileNameWithoutExt = fd + fileNameWithoutExt,
+                FullFileNameWithoutExt = directory + fileNameWithoutExt,
                 FileExt = Path.GetExtension(fileName),
             };
             var json = TxtFileHelper.ReadAllText(result);

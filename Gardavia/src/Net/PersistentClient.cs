@@ -222,9 +222,9 @@ public abstract class PersistentClient : IDisposable
                 // The attempt stops either when the caller cancels or when a later rotation or
                 // CloseAsync cancels CTS_Connect.
                 CancellationTokenSource cts = CancellationTokenSource.CreateLinkedTokenSource(token, this.CTS_Connect.Token);
-                (bool success, bool isTimeout) c = await TryConnectOnce(cts.Token);
-                success = c.success;
-                bool isTimeout = c.isTimeout;
+                (bool success, bool isTimeout) attempt = await TryConnectOnce(cts.Token);
+                success = attempt.success;
+                bool isTimeout = attempt.isTimeout;
 
                 if (success)
                 {
@@ -579,13 +579,13 @@ public abstract class PersistentClient : IDisposable
                     token.ThrowIfCancellationRequested();
                     // Peek then dequeue only after a successful send keeps a failed item at the
                     // head to be retried.
-                    if (!this.SendQueue.TryPeek(out IList<byte>? a))
+                    if (!this.SendQueue.TryPeek(out IList<byte>? data))
                         continue;
                     // A failed send also triggers CloseAsync through Send, so the item waits for
                     // the next connection.
-                    if (await Send(a, token))
+                    if (await Send(data, token))
                         this.SendQueue.TryDequeue(out _);
-                    a = null;
+                    data = null;
                 }
                 catch (TaskCanceledException) { throw; }
                 catch (OperationCanceledException) { throw; }
@@ -611,11 +611,11 @@ public abstract class PersistentClient : IDisposable
                     token.ThrowIfCancellationRequested();
                     // The message stays queued until Send succeeds, so failures are retried rather
                     // than dropped.
-                    if (!this.SendMsgQueue.TryPeek(out string? a))
+                    if (!this.SendMsgQueue.TryPeek(out string? msg))
                         continue;
-                    if (await Send(a, token))
+                    if (await Send(msg, token))
                         this.SendMsgQueue.TryDequeue(out _);
-                    a = null;
+                    msg = null;
                 }
                 catch (TaskCanceledException) { throw; }
                 catch (OperationCanceledException) { throw; }

@@ -31,13 +31,13 @@ public class PortEndPoint : IEquatable<PortEndPoint>
             return true;
 
         //ip地址相等
-        bool res1 = (EndPoint.Address.Equals(System.Net.IPAddress.Any) || other.EndPoint.Address.Equals(System.Net.IPAddress.Any)) ? true : EndPoint.Address.Equals(other.EndPoint.Address);
+        bool addressEqual = (EndPoint.Address.Equals(System.Net.IPAddress.Any) || other.EndPoint.Address.Equals(System.Net.IPAddress.Any)) ? true : EndPoint.Address.Equals(other.EndPoint.Address);
 
         //端口相等
-        bool res2 = (EndPoint.Port == 0 || other.EndPoint.Port == 0) ? true : EndPoint.Port == other.EndPoint.Port;
+        bool portEqual = (EndPoint.Port == 0 || other.EndPoint.Port == 0) ? true : EndPoint.Port == other.EndPoint.Port;
 
         // Because of the wildcards this equality is not transitive, and IsListen is ignored.
-        return res1 && res2;
+        return addressEqual && portEqual;
     }
     /// <summary>
     /// 获取哈希函数。

@@ -65,7 +65,7 @@ public class PostContent : System.Net.Http.ByteArrayContent
         encoding ??= Encoding.UTF8;
         // Without encodeFunc keys and values pass through unchanged, so callers must escape them
         // beforehand.
-        encodeFunc ??= new Func<string, Encoding?, string>((str, enc) => str);
+        encodeFunc ??= (str, enc) => str;
         // A null collection gives an empty body.
         if (ps == null) return string.Empty;
         StringBuilder sb = new();
@@ -93,9 +93,9 @@ public class PostContent : System.Net.Http.ByteArrayContent
     private static string BuildContent(string queryString, ICollection<string> separator = null, string assignment = null, Encoding? encoding = null, Func<string, Encoding?, string> encodeFunc = null)
     {
         encoding ??= Encoding.UTF8;
-        ICollection<KeyValuePair<string, string>> d = UrlHelper.PickParams(queryString, encoding, encodeFunc, separator, assignment);
+        ICollection<KeyValuePair<string, string>> ps = UrlHelper.PickParams(queryString, encoding, encodeFunc, separator, assignment);
         // encodeFunc is applied while picking the parameters, so rebuilding passes none and values
         // are not encoded a second time.
-        return BuildContent(d, encoding);
+        return BuildContent(ps, encoding);
     }
 }

@@ -91,26 +91,25 @@ public static class UrlHelper
 
         // Strips leading "?", "#" and "&" so a query cut from a full url splits cleanly.
         queryString = queryString.TrimStart('?', '#', '&');
-        var kvs = queryString.Split(separator.ToArray()!, StringSplitOptions.RemoveEmptyEntries)
+        return queryString.Split(separator.ToArray()!, StringSplitOptions.RemoveEmptyEntries)
             .Select(strKv => new
             {
                 strKv,
                 idx = strKv.IndexOf(assignment, StringComparison.Ordinal)
             })
-            .Select(c => new
+            .Select(split => new
             {
-                c,
-                k = encodeQuery(c.idx == -1 ? string.Empty : c.strKv[..c.idx], encoding) ?? string.Empty
+                split,
+                k = encodeQuery(split.idx == -1 ? string.Empty : split.strKv[..split.idx], encoding) ?? string.Empty
             })
-            .Select(c => new
+            .Select(keyed => new
             {
-                c,
-                v = encodeQuery(c.c.idx != -1 ? c.c.strKv[(c.c.idx + assignment.Length)..] : c.c.strKv, encoding) ?? string.Empty
+                keyed,
+                v = encodeQuery(keyed.split.idx != -1 ? keyed.split.strKv[(keyed.split.idx + assignment.Length)..] : keyed.split.strKv, encoding) ?? string.Empty
             })
-            .Select(c => new KeyValuePair<string?, string?>
-            (c.c.k, c.v))
+            .Select(pair => new KeyValuePair<string?, string?>
+            (pair.keyed.k, pair.v))
             .ToList();
-        return kvs;
     }
 
     /// <summary>从URL参数中获取参数</summary>
@@ -132,18 +131,18 @@ public static class UrlHelper
                     strKv,
                     idx = strKv.IndexOf(assignment, StringComparison.Ordinal)
                 })
-                .Select(c => new
+                .Select(split => new
                 {
-                    c,
-                    k = encodeFunc!(c.idx == -1 ? string.Empty : c.strKv[..c.idx], encoding) ?? string.Empty
+                    split,
+                    k = encodeFunc!(split.idx == -1 ? string.Empty : split.strKv[..split.idx], encoding) ?? string.Empty
                 })
-                .Select(c => new
+                .Select(keyed => new
             {
-                c,
-                v = encodeFunc!(c.c.idx != -1 ? c.c.strKv[(c.c.idx + assignment.Length)..] : c.c.strKv, encoding) ?? string.Empty
+                keyed,
+                v = encodeFunc!(keyed.split.idx != -1 ? keyed.split.strKv[(keyed.split.idx + assignment.Length)..] : keyed.split.strKv, encoding) ?? string.Empty
             })
-                .Select(c => new KeyValuePair<string?, string?>
-                    (c.c.k, c.v))
+                .Select(pair => new KeyValuePair<string?, string?>
+                    (pair.keyed.k, pair.v))
                 .FirstOrDefault(x => key!.Equals(x.Key));
             return Cast.TryChangeTypeT<T>(kv.Value);
         }
@@ -173,8 +172,7 @@ public static class UrlHelper
 
         // Keys and values are joined as given; null keys or values become empty text around "=".
         var qStr = ps.Select(p => $"{encodeQuery(p.Key!, encoding)}={encodeQuery(p.Value!, encoding)}").ToList();
-        var qStrFull = string.Join('&', qStr);
-        return qStrFull;
+        return string.Join('&', qStr);
     }
     #endregion
 }

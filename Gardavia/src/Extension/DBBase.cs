@@ -20,40 +20,40 @@ public class DBBase
         {
             if (_htDbToCS != null)
                 return _htDbToCS;
-            Dictionary<DbType, Type> LHelper = new Dictionary<DbType, Type>();
-            LHelper.Add(DbType.AnsiString, typeof(string));
-            LHelper.Add(DbType.AnsiStringFixedLength, typeof(string));
-            LHelper.Add(DbType.String, typeof(string));
-            LHelper.Add(DbType.StringFixedLength, typeof(string));
-            LHelper.Add(DbType.Xml, typeof(string));
+            Dictionary<DbType, Type> table = new Dictionary<DbType, Type>();
+            table.Add(DbType.AnsiString, typeof(string));
+            table.Add(DbType.AnsiStringFixedLength, typeof(string));
+            table.Add(DbType.String, typeof(string));
+            table.Add(DbType.StringFixedLength, typeof(string));
+            table.Add(DbType.Xml, typeof(string));
 
-            LHelper.Add(DbType.Binary, typeof(byte[]));
+            table.Add(DbType.Binary, typeof(byte[]));
 
-            LHelper.Add(DbType.Boolean, typeof(bool));
-            LHelper.Add(DbType.Byte, typeof(byte));
-            LHelper.Add(DbType.SByte, typeof(sbyte));
-            LHelper.Add(DbType.Currency, typeof(decimal));
-            LHelper.Add(DbType.Decimal, typeof(decimal));
-            LHelper.Add(DbType.Double, typeof(double));
-            LHelper.Add(DbType.Single, typeof(float));
-            LHelper.Add(DbType.VarNumeric, typeof(decimal));
+            table.Add(DbType.Boolean, typeof(bool));
+            table.Add(DbType.Byte, typeof(byte));
+            table.Add(DbType.SByte, typeof(sbyte));
+            table.Add(DbType.Currency, typeof(decimal));
+            table.Add(DbType.Decimal, typeof(decimal));
+            table.Add(DbType.Double, typeof(double));
+            table.Add(DbType.Single, typeof(float));
+            table.Add(DbType.VarNumeric, typeof(decimal));
 
-            LHelper.Add(DbType.Date, typeof(DateTime));
-            LHelper.Add(DbType.DateTime, typeof(DateTime));
-            LHelper.Add(DbType.DateTime2, typeof(DateTime));
-            LHelper.Add(DbType.Time, typeof(TimeSpan));
-            LHelper.Add(DbType.DateTimeOffset, typeof(DateTimeOffset));
+            table.Add(DbType.Date, typeof(DateTime));
+            table.Add(DbType.DateTime, typeof(DateTime));
+            table.Add(DbType.DateTime2, typeof(DateTime));
+            table.Add(DbType.Time, typeof(TimeSpan));
+            table.Add(DbType.DateTimeOffset, typeof(DateTimeOffset));
 
-            LHelper.Add(DbType.Guid, typeof(Guid));
-            LHelper.Add(DbType.Int16, typeof(Int16));
-            LHelper.Add(DbType.Int32, typeof(int));
-            LHelper.Add(DbType.Int64, typeof(Int64));
-            LHelper.Add(DbType.UInt16, typeof(UInt16));
-            LHelper.Add(DbType.UInt32, typeof(UInt32));
-            LHelper.Add(DbType.UInt64, typeof(UInt64));
-            LHelper.Add(DbType.Object, typeof(object));
+            table.Add(DbType.Guid, typeof(Guid));
+            table.Add(DbType.Int16, typeof(Int16));
+            table.Add(DbType.Int32, typeof(int));
+            table.Add(DbType.Int64, typeof(Int64));
+            table.Add(DbType.UInt16, typeof(UInt16));
+            table.Add(DbType.UInt32, typeof(UInt32));
+            table.Add(DbType.UInt64, typeof(UInt64));
+            table.Add(DbType.Object, typeof(object));
 
-            _htDbToCS = LHelper;
+            _htDbToCS = table;
             return _htDbToCS;
         }
     }
@@ -76,32 +76,32 @@ public class DBBase
         {
             if (_htCSToDb != null)
                 return _htCSToDb;
-            Dictionary<Type, DbType> LHelper = new Dictionary<Type, DbType>();
-            LHelper.Add(typeof(string), DbType.String);
+            Dictionary<Type, DbType> table = new Dictionary<Type, DbType>();
+            table.Add(typeof(string), DbType.String);
 
-            LHelper.Add(typeof(byte[]), DbType.Binary);
+            table.Add(typeof(byte[]), DbType.Binary);
 
-            LHelper.Add(typeof(bool), DbType.Boolean);
-            LHelper.Add(typeof(byte), DbType.Byte);
-            LHelper.Add(typeof(sbyte), DbType.SByte);
-            LHelper.Add(typeof(decimal), DbType.Decimal);
-            LHelper.Add(typeof(double), DbType.Double);
-            LHelper.Add(typeof(float), DbType.Single);
+            table.Add(typeof(bool), DbType.Boolean);
+            table.Add(typeof(byte), DbType.Byte);
+            table.Add(typeof(sbyte), DbType.SByte);
+            table.Add(typeof(decimal), DbType.Decimal);
+            table.Add(typeof(double), DbType.Double);
+            table.Add(typeof(float), DbType.Single);
 
-            LHelper.Add(typeof(DateTime), DbType.DateTime);
-            LHelper.Add(typeof(TimeSpan), DbType.Time);
-            LHelper.Add(typeof(DateTimeOffset), DbType.DateTimeOffset);
+            table.Add(typeof(DateTime), DbType.DateTime);
+            table.Add(typeof(TimeSpan), DbType.Time);
+            table.Add(typeof(DateTimeOffset), DbType.DateTimeOffset);
 
-            LHelper.Add(typeof(Guid), DbType.Guid);
-            LHelper.Add(typeof(Int16), DbType.Int16);
-            LHelper.Add(typeof(int), DbType.Int32);
-            LHelper.Add(typeof(Int64), DbType.Int64);
-            LHelper.Add(typeof(UInt16), DbType.UInt16);
-            LHelper.Add(typeof(UInt32), DbType.UInt32);
-            LHelper.Add(typeof(UInt64), DbType.UInt64);
-            LHelper.Add(typeof(object), DbType.Object);
+            table.Add(typeof(Guid), DbType.Guid);
+            table.Add(typeof(Int16), DbType.Int16);
+            table.Add(typeof(int), DbType.Int32);
+            table.Add(typeof(Int64), DbType.Int64);
+            table.Add(typeof(UInt16), DbType.UInt16);
+            table.Add(typeof(UInt32), DbType.UInt32);
+            table.Add(typeof(UInt64), DbType.UInt64);
+            table.Add(typeof(object), DbType.Object);
 
-            _htCSToDb = LHelper;
+            _htCSToDb = table;
             return _htCSToDb;
         }
     }

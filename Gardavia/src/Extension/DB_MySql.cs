@@ -86,12 +86,12 @@ namespace Gardavia.Extension
         {
             // DbType.String is the fallback for any MySqlDbType not in the table, so an unlisted
             // type is bound as a string rather than throwing.
-            DbType letype = DbType.String;
-            if (htMySqlToDb.TryGetValue(mdt, out var letm))
+            DbType result = DbType.String;
+            if (htMySqlToDb.TryGetValue(mdt, out var value))
             {
-                letype = letm;
+                result = value;
             }
-            return letype;
+            return result;
 
         }
 
@@ -151,12 +151,12 @@ namespace Gardavia.Extension
         public static MySqlDbType GetMySqlDbType(DbType dbt)
         {
             // MySqlDbType.String is the fallback for any DbType not listed.
-            MySqlDbType letype = MySqlDbType.String;
-            if (htDbToMySql.TryGetValue(dbt, out var letm))
+            MySqlDbType result = MySqlDbType.String;
+            if (htDbToMySql.TryGetValue(dbt, out var value))
             {
-                letype = letm;
+                result = value;
             }
-            return letype;
+            return result;
 
         }
 
@@ -223,12 +223,12 @@ namespace Gardavia.Extension
         public static Type GetCSType(MySqlDbType mdt)
         {
             // Unlisted MySqlDbTypes report string, matching the string fallback in GetDbType.
-            Type letype = typeof(string);
-            if (htMySqlToCS.TryGetValue(mdt, out var letm))
+            Type result = typeof(string);
+            if (htMySqlToCS.TryGetValue(mdt, out var value))
             {
-                letype = letm;
+                result = value;
             }
-            return letype;
+            return result;
 
         }
 
@@ -276,12 +276,12 @@ namespace Gardavia.Extension
         {
             // VarChar is the fallback here, unlike the String fallback of the DbType overload. So
             // an unknown .NET type and an unknown DbType do not end up as the same MySQL type.
-            MySqlDbType letype = MySqlDbType.VarChar;
-            if (htCSToMySql.TryGetValue(Nullable.GetUnderlyingType(t) ?? t, out var letm))
+            MySqlDbType result = MySqlDbType.VarChar;
+            if (htCSToMySql.TryGetValue(Nullable.GetUnderlyingType(t) ?? t, out var value))
             {
-                letype = letm;
+                result = value;
             }
-            return letype;
+            return result;
 
         }
 

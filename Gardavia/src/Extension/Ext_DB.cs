@@ -40,8 +40,7 @@ public static partial class Ext_DB
     {
         if (string.IsNullOrWhiteSpace(me))
         { return false; }
-        Regex reg_GONL = Reg_GONL();
-        return me.Contains('\'') || reg_GONL.IsMatch(me);
+        return me.Contains('\'') || Reg_GONL().IsMatch(me);
     }
 
     /// <summary> 抹除 SQL 注入 </summary>
@@ -49,17 +48,14 @@ public static partial class Ext_DB
     {
         if (string.IsNullOrEmpty(me))
         { return me; }
-        Regex reg_GO = Reg_GO();
-        me = reg_GO.Replace(me, string.Empty);
+        me = Reg_GO().Replace(me, string.Empty);
         if (RemoveNewLine)
         {
-            Regex reg_NL = Reg_NL();
-            me = reg_NL.Replace(me, string.Empty);
+            me = Reg_NL().Replace(me, string.Empty);
         }
         if (!RemoveWhiteSpaces)
         { return me.Replace("'", "''").Replace(";", string.Empty); }
-        Regex reg_s = Reg_s();
-        me = reg_s.Replace(me, string.Empty);
+        me = Reg_s().Replace(me, string.Empty);
         return me.Replace("'", "''").Replace(";", string.Empty);
     }
 
@@ -76,8 +72,7 @@ public static partial class Ext_DB
     {
         if (me is bool || me is byte)
         {
-            int temp = Convert.ToInt32(me);
-            return temp.ConvertToSqlON(DbT);
+            return Convert.ToInt32(me).ConvertToSqlON(DbT);
         }
         switch (DbT)
         {
@@ -156,8 +151,7 @@ public static partial class Ext_DB
         if (me == null || Convert.IsDBNull(me))
         { return "NULL"; }
         DbType DbT = me.GetType().ConvertToDbType();
-        string result = me.ConvertToSqlON(DbT);
-        return result;
+        return me.ConvertToSqlON(DbT);
     }
 
     /// <summary> 转换为 SQL-ON 赋值串 </summary>
@@ -238,8 +232,7 @@ public static partial class Ext_DB
         {
             items.Add(me[i].ConvertToSqlON());
         }
-        string result = string.Join(",", items);
-        return result;
+        return string.Join(",", items);
     }
     #endregion
 
@@ -294,16 +287,14 @@ public static partial class Ext_DB
     public static string ExportSql(this object[] me)
     {
         List<string> vals = me.Select(ConvertToSqlON).ToList();
-        string StrVals = string.Join(",", vals);
-        return StrVals;
+        return string.Join(",", vals);
     }
     #endregion
     #region SQL导出
     /// <summary> 作为SQL格式导出 </summary>
     public static string ExportSql(this DataRow me)
     {
-        string result = me.ItemArray.ExportSql();
-        return result;
+        return me.ItemArray.ExportSql();
     }
 
     /// <summary> 作为SQL格式导出 </summary>
@@ -313,8 +304,7 @@ public static partial class Ext_DB
     public static string ExportSql(this DataTable me, string Insert = "$请指定“INSERT...VALUES”串$", bool IsBatch = true)
     {
         List<string> vals = me.Rows.Cast<DataRow>().Select(dr => dr.ExportSql()).Select(strRow => IsBatch ? "(" + strRow + ")" : Insert + "(" + strRow + ")").ToList();
-        string result = IsBatch ? Insert + string.Join(",", vals) + ";" : string.Join(";", vals) + ";";
-        return result;
+        return IsBatch ? Insert + string.Join(",", vals) + ";" : string.Join(";", vals) + ";";
     }
     #endregion
     #region Add(CommandParameter)
@@ -373,8 +363,7 @@ public static partial class Ext_DB
     {
         Type ct = Connection.GetType();
         Type da = ct.Assembly.GetType(ct.FullName.Replace("Connection", "DataAdapter"));
-        DbDataAdapter result = Activator.CreateInstance(da, cmdSelect, Connection) as DbDataAdapter;
-        return result;
+        return Activator.CreateInstance(da, cmdSelect, Connection) as DbDataAdapter;
     }
 
     /// <summary> 计数 </summary>
@@ -394,9 +383,8 @@ public static partial class Ext_DB
     public static DbCommand CreateCommand(this DbDataAdapter DbAdapter, string cmdText = "")
     {
         Type ct = DbAdapter.GetType();
-        Type da = ct.Assembly.GetType(ct.FullName.Replace("DataAdapter", "Command"));
-        DbCommand result = Activator.CreateInstance(da, cmdText) as DbCommand;
-        return result;
+        Type commandType = ct.Assembly.GetType(ct.FullName.Replace("DataAdapter", "Command"));
+        return Activator.CreateInstance(commandType, cmdText) as DbCommand;
     }
 
     /// <summary> SqlParameter 约定： SourceColumn 仅在修改时有效，插入和查询时忽略；Size 仅在取CHAR类时由 Getter 使用；Precision 仅由 Scale 一起指定数字类精度 </summary>

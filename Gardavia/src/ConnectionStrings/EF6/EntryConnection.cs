@@ -17,8 +17,7 @@ namespace Gardavia.ConnectionStrings.EF6
         {
             // A null, empty or whitespace provider falls back to System.Data.SqlClient.
             if (string.IsNullOrWhiteSpace(DBProvider)) DBProvider = "System.Data.SqlClient";
-            string rtn = $"metadata=res://*/{ResName}.csdl|res://*/{ResName}.ssdl|res://*/{ResName}.msl;provider={DBProvider};provider connection string='{DBConnectionString.Trim().TrimEnd(';')};MultipleActiveResultSets={MultipleActiveResultSets};'";
-            return rtn;
+            return $"metadata=res://*/{ResName}.csdl|res://*/{ResName}.ssdl|res://*/{ResName}.msl;provider={DBProvider};provider connection string='{DBConnectionString.Trim().TrimEnd(';')};MultipleActiveResultSets={MultipleActiveResultSets};'";
         }
         /// <summary>
         /// 数据库提供程序名称
@@ -30,8 +29,7 @@ namespace Gardavia.ConnectionStrings.EF6
         /// <returns></returns>
         public string GetConnectionString() 
         {
-            string rtn = GetConnectionString(ResName, DBConnectionString, DBProvider, MultipleActiveResultSets);
-            return rtn;
+            return GetConnectionString(ResName, DBConnectionString, DBProvider, MultipleActiveResultSets);
         }
         /// <summary>
         /// 实体资源名称

@@ -20,11 +20,10 @@ public class MySqlConnection
     {
         // The connection is returned unopened; the caller opens and disposes it. The string itself
         // comes from Common.GetConnectionString with these arguments.
-        System.Data.Common.DbConnection rtn = new global::MySql.Data.MySqlClient.MySqlConnection()
+        return new global::MySql.Data.MySqlClient.MySqlConnection()
         {
             ConnectionString = Common.GetConnectionString(DBProduct.MySql, Server, Port, Uid, Pwd, dbName, Option, "")
         };
-        return rtn;
     }
 
     /// <summary>
@@ -48,8 +47,7 @@ public class MySqlConnection
     /// <param name="Pwd"></param>
     public static string GetConnectionString(string IP, int Port, string Uid, string Pwd, string dbName)
     {
-        string rtn = $"Server={IP};Port={Port};Uid={Uid};Pwd={Pwd};Database={dbName};";
-        return rtn;
+        return $"Server={IP};Port={Port};Uid={Uid};Pwd={Pwd};Database={dbName};";
     }
     /// <summary>
     /// 获取连接字符串

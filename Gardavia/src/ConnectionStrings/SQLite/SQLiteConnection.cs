@@ -14,9 +14,9 @@ namespace Gardavia.ConnectionStrings.SQLite
         {
             // Version=3 is always emitted. Password is appended only when Pwd has visible text, so
             // a blank Pwd gives just Data Source=a.db;Version=3;.
-            var rtn = "Data Source={0};Version=3;";
-            if (!string.IsNullOrWhiteSpace(Pwd)) rtn += "Password={1};";
-            return string.Format(rtn, FilePath, Pwd);
+            var format = "Data Source={0};Version=3;";
+            if (!string.IsNullOrWhiteSpace(Pwd)) format += "Password={1};";
+            return string.Format(format, FilePath, Pwd);
         }
         /// <summary>
         /// 获取连接字符串

@@ -11,50 +11,50 @@ namespace Gardavia.DB.MsSql
     {
         public static dynamic FromName(string strMsSqlType)
         {
-            dynamic dy = new ExpandoObject();
-            dy.MsSqlType = MsSqlType.nvarchar;
-            dy.TypeFrom = (int)0;
+            dynamic result = new ExpandoObject();
+            result.MsSqlType = MsSqlType.nvarchar;
+            result.TypeFrom = 0;
             // The name is lowercased before enum parsing; if parsing fails, nvarchar with TypeFrom
             // 0 stays.
-            try { dy.MsSqlType = strMsSqlType.ToLower().ParseName<MsSqlType>(); dy.TypeFrom = (int)1; }
-            catch { dy.TypeFrom = (int)0; }
+            try { result.MsSqlType = strMsSqlType.ToLower().ParseName<MsSqlType>(); result.TypeFrom = 1; }
+            catch { result.TypeFrom = 0; }
             try
             {
                 // Aliases run after the enum parse and override it. The "bool" prefix check is
                 // case-sensitive, unlike the other aliases.
                 if (strMsSqlType.StartsWith("bool"))
                 {
-                    dy.MsSqlType = MsSqlType.bit;
-                    dy.TypeFrom = (int)2;
+                    result.MsSqlType = MsSqlType.bit;
+                    result.TypeFrom = 2;
                 }
                 else if ("byte".Equals(strMsSqlType, System.StringComparison.OrdinalIgnoreCase))
                 {
-                    dy.MsSqlType = MsSqlType.tinyint;
-                    dy.TypeFrom = (int)2;
+                    result.MsSqlType = MsSqlType.tinyint;
+                    result.TypeFrom = 2;
                 }
                 else if ("short".Equals(strMsSqlType, System.StringComparison.OrdinalIgnoreCase))
                 {
-                    dy.MsSqlType = MsSqlType.smallint;
-                    dy.TypeFrom = (int)2;
+                    result.MsSqlType = MsSqlType.smallint;
+                    result.TypeFrom = 2;
                 }
                 else if ("long".Equals(strMsSqlType, System.StringComparison.OrdinalIgnoreCase))
                 {
-                    dy.MsSqlType = MsSqlType.bigint;
-                    dy.TypeFrom = (int)2;
+                    result.MsSqlType = MsSqlType.bigint;
+                    result.TypeFrom = 2;
                 }
                 else if ("string".Equals(strMsSqlType, System.StringComparison.OrdinalIgnoreCase))
                 {
-                    dy.MsSqlType = MsSqlType.nvarchar;
-                    dy.TypeFrom = (int)2;
+                    result.MsSqlType = MsSqlType.nvarchar;
+                    result.TypeFrom = 2;
                 }
                 else if ("GUID".Equals(strMsSqlType, System.StringComparison.OrdinalIgnoreCase))
                 {
-                    dy.MsSqlType = MsSqlType.uniqueidentifier;
-                    dy.TypeFrom = (int)2;
+                    result.MsSqlType = MsSqlType.uniqueidentifier;
+                    result.TypeFrom = 2;
                 }
             }
-            catch { dy.TypeFrom = (int)0; }
-            return dy;
+            catch { result.TypeFrom = 0; }
+            return result;
         }
     }
 }

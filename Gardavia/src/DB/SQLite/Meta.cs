@@ -17,10 +17,10 @@ namespace Gardavia.DB.SQLite
         {
             // Creates any missing parent folders first. A bare file name gives an empty directory,
             // and that step is skipped.
-            var fdi = Path.GetDirectoryName(FilePath);
-            if (!string.IsNullOrWhiteSpace(fdi) && !Directory.Exists(fdi))
+            var folder = Path.GetDirectoryName(FilePath);
+            if (!string.IsNullOrWhiteSpace(folder) && !Directory.Exists(folder))
             {
-                Directory.CreateDirectory(fdi);
+                Directory.CreateDirectory(folder);
             }
             // An existing file is never overwritten. The return value reports whether a new file
             // was made.

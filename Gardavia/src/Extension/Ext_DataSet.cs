@@ -79,14 +79,14 @@ namespace Gardavia.Extension
                 // Auto-increment columns are skipped by default because the same record can get
                 // different generated IDs in two tables.
                 if (!ContainsAutoID && (dr1.Table.Columns[i].AutoIncrement || dr2.Table.Columns[i].AutoIncrement)) continue; //如果不把等自增ID参与比较的话(可能自增ID发生了自增)
-                bool m1 = dr1[i].LikeDBNull();
-                bool m2 = dr2[i].LikeDBNull();
+                bool isNull1 = dr1[i].LikeDBNull();
+                bool isNull2 = dr2[i].LikeDBNull();
                 // A value that passes LikeDBNull only matches another such value; one empty side
                 // and one filled side make the rows differ.
-                if (m1 || m2)
+                if (isNull1 || isNull2)
                 {
                     // 不都是空
-                    if (m1 && m2) continue; else return false;
+                    if (isNull1 && isNull2) continue; else return false;
                 }
                 // Each side is converted to the other's column type and the two fail to match only
                 // if neither direction compares equal, e.g. a long 5 against an int 5 matches
@@ -473,13 +473,13 @@ namespace Gardavia.Extension
             foreach (DataRow dr in dt.Rows)
             {
                 T ot = new T();
-                PropertyInfo[] pis = ((object)ot).GetType().GetProperties();
+                PropertyInfo[] pis = ot.GetType().GetProperties();
                 foreach (PropertyInfo pi in pis)
                 {
-                    string p = pi.Name;
-                    if (!dt.Columns.Contains(p)) continue;
+                    string propName = pi.Name;
+                    if (!dt.Columns.Contains(propName)) continue;
                     if (!pi.CanWrite) continue;
-                    object value = dr[p];
+                    object value = dr[propName];
                     // Values are assigned without conversion, so the property type must accept the
                     // column's stored type; DBNull leaves the property default.
                     if (value != DBNull.Value) pi.SetValue(ot, value, null);
@@ -567,10 +567,10 @@ namespace Gardavia.Extension
                 DataRow drt = ret.NewRow();
                 foreach (DataColumn dc1 in dt1.Columns)
                 {
-                    DataColumn dc2 = ret.Columns[dc1.ColumnName];
+                    DataColumn dcRet = ret.Columns[dc1.ColumnName];
                     // A value that cannot be converted to the merged column type is stored as
                     // DBNull.
-                    drt[dc1.ColumnName] = dr1[dc1].ChangeType(dc2.DataType, DBNull.Value);
+                    drt[dc1.ColumnName] = dr1[dc1].ChangeType(dcRet.DataType, DBNull.Value);
                 }
                 ret.Rows.Add(drt);
             }
@@ -579,8 +579,8 @@ namespace Gardavia.Extension
                 DataRow drt = ret.NewRow();
                 foreach (DataColumn dc2 in dt2.Columns)
                 {
-                    DataColumn dc1 = ret.Columns[dc2.ColumnName];
-                    drt[dc2.ColumnName] = dr2[dc2].ChangeType(dc1.DataType, DBNull.Value);
+                    DataColumn dcRet = ret.Columns[dc2.ColumnName];
+                    drt[dc2.ColumnName] = dr2[dc2].ChangeType(dcRet.DataType, DBNull.Value);
                 }
                 ret.Rows.Add(drt);
             }
@@ -621,10 +621,10 @@ namespace Gardavia.Extension
                 if (dr[Parent].LikeDBNull()) { liTreeRoot.Add(dr); continue; }
                 //如果父行已经不存在于(比如条件筛选掉了)该树,也应将该行设定为树根结点
                 // A string key is quoted without the N prefix, which DataTable.Select does not take.
-                string strIDNULLfo = dr[Parent] is string sp ? sp.ConvertToSqlON(DbType.AnsiString) : Ext_DB.ConvertToSqlON(dr[Parent]);
+                string strParentID = dr[Parent] is string sp ? sp.ConvertToSqlON(DbType.AnsiString) : Ext_DB.ConvertToSqlON(dr[Parent]);
                 // A row whose parent is not in this table, for example because it was filtered
                 // out, is also treated as a root; each check runs one Select over the whole table.
-                DataRow[] dal = dt.Select(Key + " = " + strIDNULLfo);
+                DataRow[] dal = dt.Select(Key + " = " + strParentID);
                 if (dal.Length == 0) liTreeRoot.Add(dr);
             }
             return liTreeRoot;
@@ -681,9 +681,9 @@ namespace Gardavia.Extension
                 if (xn == null) continue;
                 // Each element becomes one row, added before its child elements so parents precede
                 // children in the table.
-                DataRow ndat = dt.NewRow();
-                ndat.ReadFromXE(Columns, xn);
-                dt.Rows.Add(ndat);
+                DataRow drNew = dt.NewRow();
+                drNew.ReadFromXE(Columns, xn);
+                dt.Rows.Add(drNew);
                 // Nesting only drives traversal; the Key and Parent columns are filled from the
                 // element's attributes, not from the element's position.
                 dt.ReadFromTreeXE(Columns, Key, Parent, xn);
@@ -876,13 +876,13 @@ namespace Gardavia.Extension
             foreach (DataRowView drv in dv)
             {
                 T ot = new T();
-                PropertyInfo[] pis = ((object)ot).GetType().GetProperties();
+                PropertyInfo[] pis = ot.GetType().GetProperties();
                 foreach (PropertyInfo pi in pis)
                 {
-                    string p = pi.Name;
-                    if (!dv.Table.Columns.Contains(p)) continue;
+                    string propName = pi.Name;
+                    if (!dv.Table.Columns.Contains(propName)) continue;
                     if (!pi.CanWrite) continue;
-                    object value = drv[p];
+                    object value = drv[propName];
                     if (value != DBNull.Value) pi.SetValue(ot, value, null);
                 }
                 oList.Add(ot);

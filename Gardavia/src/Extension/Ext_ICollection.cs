@@ -13,8 +13,8 @@ public static class Ext_ICollection
         lst.Clear();
         foreach (TSrc item in list)
         {
-            T Item1 = create(item);
-            lst.Add(Item1);
+            T node = create(item);
+            lst.Add(node);
         }
     }
 }

@@ -60,7 +60,7 @@ namespace Gardavia.Extension
             var itemType = GetRootItemType(list);
             // Only properties without index parameters are taken, since indexers cannot be read by
             // name into a column.
-            var properties = itemType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty | BindingFlags.GetField | BindingFlags.FlattenHierarchy).Where(i => i.GetMethod?.GetParameters().Length is 0).ToList();
+            var properties = itemType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty | BindingFlags.GetField | BindingFlags.FlattenHierarchy).Where(pi => pi.GetMethod?.GetParameters().Length is 0).ToList();
             foreach (var item in properties)
             {
                 // Columns already in the table are kept, so a table passed in can fix the column
@@ -130,14 +130,14 @@ namespace Gardavia.Extension
         {
             var tg = new List<TResult>();
 
-            foreach (var _item in me)
+            foreach (var item in me)
             {
-                var _tg = Converter(_item);
+                var mapped = Converter(item);
                 // Null results from the converter are dropped, so the output can be shorter than
                 // the input.
-                if (_tg is not null)
+                if (mapped is not null)
                 {
-                    tg.Add(_tg);
+                    tg.Add(mapped);
                 }
             }
             return tg;
@@ -204,10 +204,10 @@ namespace Gardavia.Extension
         public static object FromJsonStr(this string json)
         {
             if (json is null) return null;
-            var jo = JsonConvert.DeserializeObject<JToken>(json);
+            var jToken = JsonConvert.DeserializeObject<JToken>(json);
             // JSON is turned into plain lists, dictionaries and scalar values with no JToken left
             // inside, recursively.
-            return jo switch
+            return jToken switch
             {
                 JArray jArray => jArray.ToJList(),
                 JObject jObject => jObject.ToJDic(),
@@ -267,8 +267,7 @@ namespace Gardavia.Extension
             // back as defaults.
             if (me is null) return default;
             var val = JsonConvert.SerializeObject(me);
-            var obj = JsonConvert.DeserializeObject<T>(val);
-            return obj;
+            return JsonConvert.DeserializeObject<T>(val);
         }
     }
 
@@ -465,8 +464,7 @@ namespace Gardavia.Extension
             // GetType is called on the value, so a null or DBNull here needs the Type-to-SqlDbType
             // mapping to accept the runtime type; a null reference throws.
             var sft = me.GetType().ConvertToSqlDbType();
-            var rtn = me.ConvertToMsSqlON(sft);
-            return rtn;
+            return me.ConvertToMsSqlON(sft);
         }
 
         /// <summary>
@@ -480,8 +478,7 @@ namespace Gardavia.Extension
             switch (me)
             {
                 case ValueType valueType:
-                    var rtn1 = valueType.ConvertToMsSqlON(sdt);
-                    return rtn1;
+                    return valueType.ConvertToMsSqlON(sdt);
                 default:
                     // The ValueType case above catches every struct, so only reference values
                     // reach this null check; a null reference matches no pattern and lands here
@@ -490,11 +487,9 @@ namespace Gardavia.Extension
                     switch (me)
                     {
                         case string str:
-                            var rtn2 = str.ConvertToMsSqlON(sdt);
-                            return rtn2;
+                            return str.ConvertToMsSqlON(sdt);
                         case byte[] ary:
-                            var rtn3 = ConvertToMsSqlON(sdt, ary);
-                            return rtn3;
+                            return ConvertToMsSqlON(sdt, ary);
                         default:
                             break;
                     }
@@ -635,8 +630,7 @@ namespace Gardavia.Extension
                     // both give ab.
                     if (me.StartsWith("N", StringComparison.OrdinalIgnoreCase))
                     {
-                        var vals = me;
-                        me = vals.Substring(1, vals.Length - 1);
+                        me = me.Substring(1, me.Length - 1);
                     }
                     // The outer quotes are cut and doubled quotes restored, which undoes the
                     // escaping done when writing a literal; a lone quote is no literal.

@@ -36,8 +36,7 @@ namespace Gardavia.Configuration
         {
             var str = await Get(path);
             // Only Item1 of the tuple from Cast.TryChangeTypeT is returned to the caller.
-            var rtn = Cast.TryChangeTypeT<T>(str).Item1;
-            return rtn;
+            return Cast.TryChangeTypeT<T>(str).Item1;
         }
         /// <summary>
         /// 设置值

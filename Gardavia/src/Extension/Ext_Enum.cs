@@ -32,15 +32,15 @@ public static class Ext_Enum
     public static string? GetDescription(this Enum eff, bool orName = true)
     {
         Type t = eff.GetType(); // gettype不会装箱本身就是引用型的枚举类型
-        string? kstr = eff.GetName();
-        if (kstr == null) { return null; }
+        string? name = eff.GetName();
+        if (name == null) { return null; }
 
-        FieldInfo? field = t.GetField(kstr);
+        FieldInfo? field = t.GetField(name);
         if (field == null) { return null; }
 
         if (Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute)) is not DescriptionAttribute attr)
         {
-            return orName ? kstr : null;
+            return orName ? name : null;
         }
         return attr.Description;
     }

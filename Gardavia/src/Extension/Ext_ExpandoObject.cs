@@ -15,12 +15,12 @@ public static class Ext_ExpandoObject
     {
         while (true)
         {
-            if (expando is not IDictionary<string, object> temp) return false;
+            if (expando is not IDictionary<string, object> dic) return false;
             string name = propertyName;
             int index = name.IndexOf('.', StringComparison.Ordinal);
-            if (index == -1) return temp.ContainsKey(name);
+            if (index == -1) return dic.ContainsKey(name);
             name = name[..index];
-            if (!temp.TryGetValue(name, out object value)) return false;
+            if (!dic.TryGetValue(name, out object value)) return false;
             if (value is not ExpandoObject exp) return false;
             expando = exp;
             propertyName = propertyName[(index + 1)..];
@@ -34,15 +34,15 @@ public static class Ext_ExpandoObject
     {
         while (true)
         {
-            if (expando is not IDictionary<string, object> temp) return null;
+            if (expando is not IDictionary<string, object> dic) return null;
             string name = propertyName;
             int index = name.IndexOf('.', StringComparison.Ordinal);
             if (index == -1)
             {
-                return temp.TryGetValue(name, out var v) ? v : null;
+                return dic.TryGetValue(name, out var v) ? v : null;
             }
             name = name[..index];
-            if (!temp.TryGetValue(name, out object value)) return null;
+            if (!dic.TryGetValue(name, out object value)) return null;
             if (value is not ExpandoObject exp) return null;
             expando = exp;
             propertyName = propertyName[(index + 1)..];
@@ -55,18 +55,18 @@ public static class Ext_ExpandoObject
     /// <param name="value">新值</param>
     public static void SetInTree(this ExpandoObject expando, string propertyName, object value)
     {
-        if (expando is not IDictionary<string, object> temp) return;
+        if (expando is not IDictionary<string, object> dic) return;
         string name = propertyName;
         int index = name.IndexOf('.', StringComparison.Ordinal);
         if (index == -1)
         {
-            temp[name] = value;
+            dic[name] = value;
         }
         else
         {
             name = name[..index];
-            if (!temp.ContainsKey(name)) temp.Add(name, new ExpandoObject());
-            if (temp[name] is ExpandoObject expChild)
+            if (!dic.ContainsKey(name)) dic.Add(name, new ExpandoObject());
+            if (dic[name] is ExpandoObject expChild)
                 expChild.SetInTree(propertyName[(index + 1)..], value);
         }
     }

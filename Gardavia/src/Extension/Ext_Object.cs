@@ -79,7 +79,7 @@ namespace Gardavia.Extension
         public static bool HasMean(this object me)
         {
             if (me == null || me == DBNull.Value || Convert.IsDBNull(me)) return false;
-            if (me is Array x) return x.LongLength > 0;
+            if (me is Array arr) return arr.LongLength > 0;
             if (me as string == string.Empty) return false;
             if (me is bool boolData) return boolData;
             return true;
@@ -265,7 +265,7 @@ namespace Gardavia.Extension
             if (!path.Add(me)) return null;
             try
             {
-                IDictionary<string, object> dic = new ExpandoObject() as IDictionary<string, object>;
+                IDictionary<string, object> dic = new ExpandoObject();
                 var meType = me.GetType();
                 // Indexers need arguments to be read, so they are left out.
                 var pis = meType.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty).Where(x => x.GetIndexParameters().Length == 0);
@@ -316,7 +316,7 @@ namespace Gardavia.Extension
                 path.Remove(me);
             }
         }
-        public static void FromDynamic(this object me, ExpandoObject dic) => me.FromDic(dic as IDictionary<string, object>);
+        public static void FromDynamic(this object me, ExpandoObject dic) => me.FromDic(dic);
 
         public static string ToString_Fast(this object obj, string failedString = "null")
         {

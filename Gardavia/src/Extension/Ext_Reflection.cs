@@ -148,11 +148,11 @@ public static class Ext_Reflection
     static (Type?, string) GetMethodNameDeclare(this MethodBase me)
     {
         if (me == null) return (null, string.Empty);
-        var idcType = me.DeclaringType;
+        var declaringType = me.DeclaringType;
         var name = me.GetFriendlyName();
         //获取类型声明的类型
-        var tpDeclare = idcType;
-        var tpPdc = tpDeclare?.GetClassDeclare();
+        var tpDeclare = declaringType;
+        var tpClassDeclare = tpDeclare?.GetClassDeclare();
 
         if (tpDeclare?.DeclaringType != null)
         {
@@ -186,7 +186,7 @@ public static class Ext_Reflection
                 }
             }
         }
-        return (tpPdc, name);
+        return (tpClassDeclare, name);
     }
 
     /// <summary>
@@ -197,17 +197,17 @@ public static class Ext_Reflection
     public static (string?, string?, string) GetMethodName(this MethodBase me)
     {
         if (me == null) return (null, null, string.Empty);
-        (var tpPdc, var name) = me.GetMethodNameDeclare();
+        (var tpClassDeclare, var name) = me.GetMethodNameDeclare();
         string? ns = null;
-        if (tpPdc != null)
+        if (tpClassDeclare != null)
         {
-            ns = tpPdc.Namespace;
+            ns = tpClassDeclare.Namespace;
         }
         string? clsName = me.ReflectedType?.Name;
-        if (tpPdc == null) tpPdc = me.DeclaringType;
-        if (tpPdc != null)
+        if (tpClassDeclare == null) tpClassDeclare = me.DeclaringType;
+        if (tpClassDeclare != null)
         {
-            clsName = tpPdc.GetClassName();
+            clsName = tpClassDeclare.GetClassName();
         }
         return (ns, clsName, name);
     }
@@ -294,15 +294,15 @@ public static class Ext_Reflection
 
         while (tp != null)
         {
-            PropertyInfo[] arrFI = tp.GetProperties(flags);
-            foreach (var fi in arrFI)
+            PropertyInfo[] arrPI = tp.GetProperties(flags);
+            foreach (var pi in arrPI)
             {
                 // The duplicate check and the filter use Name, but the insert uses
                 // GetFriendlyName. These agree only for names that don't start with '<'.
-                if (dict.ContainsKey(fi.Name)) continue;
-                if (names == null || names.Contains(fi.Name))
+                if (dict.ContainsKey(pi.Name)) continue;
+                if (names == null || names.Contains(pi.Name))
                 {
-                    dict.Add(fi.GetFriendlyName(), fi);
+                    dict.Add(pi.GetFriendlyName(), pi);
                 }
             }
             tp = tp.BaseType;

@@ -19,9 +19,9 @@ public static partial class Ext_String
         // Null or empty input is returned as is, so null comes back as null.
         if (string.IsNullOrEmpty(me)) return me;
         var sb = new System.Text.StringBuilder();
-        foreach (var i in me.Where(c => !WhiteSpaces.Contains(c)))
+        foreach (var ch in me.Where(c => !WhiteSpaces.Contains(c)))
         {
-            sb.Append(i);
+            sb.Append(ch);
         }
         return sb.ToString();
     }
@@ -167,8 +167,8 @@ public static partial class Ext_String
         // char.IsNumber also admits non-ASCII digits and numeric symbols.
         str = string.IsNullOrWhiteSpace(str) ? string.Empty : str.Trim();
         if (string.IsNullOrWhiteSpace(str)) return false;
-        else if (str.Count(i => i == '.') > 1) return false;
-        else if (str.Count(i => i == '.') == 1 && !str.EndsWith('.')) return false;
+        else if (str.Count(c => c == '.') > 1) return false;
+        else if (str.Count(c => c == '.') == 1 && !str.EndsWith('.')) return false;
         str = str.Replace(".", string.Empty);
         if (str.StartsWith('+') || str.StartsWith('-')) str = str[1..];
         if (string.IsNullOrEmpty(str)) return false;
@@ -183,7 +183,7 @@ public static partial class Ext_String
     {
         str = string.IsNullOrWhiteSpace(str) ? string.Empty : str.Trim();
         if (string.IsNullOrWhiteSpace(str)) return false;
-        else if (str.Count(i => i == '.') > 1) return false;
+        else if (str.Count(c => c == '.') > 1) return false;
         str = str.Replace(".", string.Empty);
         if (str.StartsWith('+') || str.StartsWith('-')) str = str[1..];
         if (string.IsNullOrEmpty(str)) return false;

@@ -19,42 +19,42 @@ public sealed class TypeCache: ISingleton<TypeCache>
 
 	public Assembly GetAssembly( string dllPath )
 	{
-		if (CachedAssemblies.TryGetValue(dllPath, out var v))
-			return v;
-		v = Assembly.LoadFrom(dllPath);
-		CachedAssemblies.AddOrUpdate(dllPath, v, (_, v) => v);
-		return v;
+		if (CachedAssemblies.TryGetValue(dllPath, out var assembly))
+			return assembly;
+		assembly = Assembly.LoadFrom(dllPath);
+		CachedAssemblies.AddOrUpdate(dllPath, assembly, (_, v) => v);
+		return assembly;
 	}
 
 	public Type? GetType( string fullClassName, string? dllPath = null )
 	{
-		if (CachedTypes.TryGetValue(fullClassName, out var v))
-			return v;
-		v = Type.GetType(fullClassName); //格式： System.Exception,mscorlib
-		if (v == null)
+		if (CachedTypes.TryGetValue(fullClassName, out var type))
+			return type;
+		type = Type.GetType(fullClassName); //格式： System.Exception,mscorlib
+		if (type == null)
 		{
 			if (! string.IsNullOrWhiteSpace(dllPath))
 			{
 				var ass = GetAssembly(dllPath);
-				v = ass.GetType(fullClassName);
+				type = ass.GetType(fullClassName);
 			}
 			else
 			{
 				foreach (var ass in CachedAssemblies.Values)
 				{
-					v = ass.GetType(fullClassName);
-					if (v != null)
+					type = ass.GetType(fullClassName);
+					if (type != null)
 					{
 						break;
 					}
 				}
 			}
 		}
-		if (v != null)
+		if (type != null)
 		{
-			AddType(fullClassName, v);
+			AddType(fullClassName, type);
 		}
-		return v;
+		return type;
 	}
 
 	public Type? AddType( string fullClassName, Type type, bool replace = false )

@@ -24,15 +24,13 @@ public static class AssemblyLoadContextHelper
                 // list probes the application folder.
                 probeDirs = AppContext.BaseDirectory;
             }
-            AssemblyLoadContext assemblyLoadContext = alc;
-            AssemblyName name = assemblyName;
             // Folders are tried in list order and the first existing file is loaded; returning
             // null lets resolution fail.
             return
                 probeDirs.Split(';')
-                .Select(subDir => Path.Combine(AppContext.BaseDirectory, subDir, name.Name + ".dll"))
+                .Select(subDir => Path.Combine(AppContext.BaseDirectory, subDir, assemblyName.Name + ".dll"))
                 .Where(pathMaybe => File.Exists(pathMaybe))
-                .Select(pathMaybe => assemblyLoadContext.LoadFromAssemblyPath(pathMaybe))
+                .Select(pathMaybe => alc.LoadFromAssemblyPath(pathMaybe))
                 .FirstOrDefault();
 
         };

@@ -10,8 +10,7 @@ public static class Cast
 
     public static T ChangeTypeT<T>(object obj, T fValue)
     {
-        var c = TryChangeTypeT(obj, fValue).Item1;
-        return c;
+        return TryChangeTypeT(obj, fValue).Item1;
     }
 
     /// <summary>
@@ -21,8 +20,7 @@ public static class Cast
     /// </summary>
     public static object? ChangeType(this object obj, Type type, object? fValue = null)
     {
-        var c = TryChangeType(obj, type, fValue).Item1;
-        return c;
+        return TryChangeType(obj, type, fValue).Item1;
     }
 
     public static (T, bool) TryChangeTypeT<T>(this object obj) => TryChangeTypeT(obj, default(T)!);
@@ -41,11 +39,11 @@ public static class Cast
             try
             {
                 var kv = TryChangeType(obj, typeof(T), fValue);
-                var o = kv.Item1;
-                var r = kv.Item2;
+                var value = kv.Item1;
+                var success = kv.Item2;
                 // Casting a null result to a value type T throws, which lands in the outer catch
                 // and yields (fValue, false).
-                re = ((T)o!, r);
+                re = ((T)value!, success);
             }
             catch
             {
@@ -133,13 +131,13 @@ public static class Cast
                         // Looks for any public static Parse(string) on the target type, e.g.
                         // int.Parse("42") gives 42; a FormatException from Invoke resets success
                         // to false.
-                        var enumMethod = type.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+                        var parseMethod = type.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
                           .FirstOrDefault(x => x.Name == nameof(int.Parse)
                                                && x.GetParameters().Length == 1
                                                && x.GetParameters()[0].ParameterType.IsAssignableTo(typeof(string)));
-                        if (enumMethod != null)
+                        if (parseMethod != null)
                         {
-                            value = enumMethod.Invoke(null, [obj]);
+                            value = parseMethod.Invoke(null, [obj]);
                             success = true;
                         }
                     }

@@ -17,11 +17,11 @@ public static class Delegates
         //调用属性
         else
         {
-            var p = type.GetProperty(PropertyName);
+            var property_info = type.GetProperty(PropertyName);
             // Names that match nothing, or only read-only members, are ignored silently.
-            if (p != null && p.CanWrite)
+            if (property_info != null && property_info.CanWrite)
             {
-                p.SetValue(obj, Value, null);
+                property_info.SetValue(obj, Value, null);
             }
         }
     }

@@ -58,9 +58,9 @@ public class EnumVisitor<T> : IEnumerable<T>
             var description = name;
             var fd = t.GetField(name);
             // Falls back to the member name when there is no Description attribute.
-            if (fd?.GetCustomAttribute(typeof(DescriptionAttribute)) is DescriptionAttribute aDe)
+            if (fd?.GetCustomAttribute(typeof(DescriptionAttribute)) is DescriptionAttribute attribute)
             {
-                description = aDe.Description;
+                description = attribute.Description;
             }
             var row = dt.NewRow();
             row["Name"] = name;
@@ -75,7 +75,7 @@ public class EnumVisitor<T> : IEnumerable<T>
     /// </summary>
     public List<EnumRow> ToList()
     {
-        var dt = new List<EnumRow>();
+        var list = new List<EnumRow>();
         var t = typeof(T);
         foreach (var emKey in Enum.GetValues(t))
         {
@@ -86,12 +86,12 @@ public class EnumVisitor<T> : IEnumerable<T>
             };
             item.Description = item.Name;
             var fd = t.GetField(item.Name);
-            if (fd?.GetCustomAttribute(typeof(DescriptionAttribute)) is DescriptionAttribute aDe)
+            if (fd?.GetCustomAttribute(typeof(DescriptionAttribute)) is DescriptionAttribute attribute)
             {
-                item.Description = aDe.Description;
+                item.Description = attribute.Description;
             }
-            dt.Add(item);
+            list.Add(item);
         }
-        return dt;
+        return list;
     }
 }

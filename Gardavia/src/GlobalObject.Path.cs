@@ -25,13 +25,13 @@ public static partial class GlobalObject
             if (!string.IsNullOrWhiteSpace(EntryFolder_m))
                 return EntryFolder_m;
 
-            var run = Assembly.GetEntryAssembly();
+            var entryAssembly = Assembly.GetEntryAssembly();
 
             // Not cached: with no entry assembly each read tries again and returns empty.
-            if (run == null) return string.Empty;
+            if (entryAssembly == null) return string.Empty;
 
             // Location is empty for single-file publishes, giving an empty folder.
-            EntryFolder_m = Path.GetDirectoryName(run.Location);
+            EntryFolder_m = Path.GetDirectoryName(entryAssembly.Location);
 
             if (!string.IsNullOrWhiteSpace(EntryFolder_m))
             {

@@ -22,11 +22,11 @@ public static partial class GlobalObject
 
             // The factory is only used for the first call per type; later factories are ignored.
             // Init's return value, not the new object, is stored.
-            var t = (factory?.Invoke() ?? new()).Init();
+            var instance = (factory?.Invoke() ?? new()).Init();
 
-            SingletonInstances_m.TryAdd(typeof(T), t);
+            SingletonInstances_m.TryAdd(typeof(T), instance);
 
-            return t;
+            return instance;
         }
     }
 

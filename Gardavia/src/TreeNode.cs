@@ -69,10 +69,10 @@ public class TreeNode<T>
 
         int idx = 0;
 
-        foreach (var kv in dic.SelectMany(kv => kv.Value))
+        foreach (var node in dic.SelectMany(kv => kv.Value))
         {
             // A null action is skipped here.
-            action?.Invoke(kv, idx++);
+            action?.Invoke(node, idx++);
         }
 
         return this;

@@ -36,9 +36,9 @@ public static class TypeParser
                     return m_KeywordMappings;
                 }
 
-                var cssam = Assembly.GetAssembly(typeof(string));
+                var coreAssembly = Assembly.GetAssembly(typeof(string));
                 using CSharpCodeProvider provider = new();
-                foreach (var typeDef in cssam.DefinedTypes)
+                foreach (var typeDef in coreAssembly.DefinedTypes)
                 {
                     if (!string.Equals(typeDef.Namespace, "System"))
                         continue;
@@ -105,8 +105,8 @@ public class TypeFullNameGetter
             CompilerResults cr = provider.CompileAssemblyFromSource(compilerparams, source);
             if (cr.Errors.Count > 0) return null;
 
-            object? rt = cr.CompiledAssembly.CreateInstance("TypeFullNameGetter");
-            string? typeName = rt?.ToString();
+            object? instance = cr.CompiledAssembly.CreateInstance("TypeFullNameGetter");
+            string? typeName = instance?.ToString();
             return Type.GetType(typeName);
         }
         catch

@@ -19,8 +19,7 @@ public class HMACSHA1Helper
 		cs.Write(inputBytes, 0, inputBytes.Length);
 		cs.Close();
 
-		var result = Cast.BytesToHexString(hmacsha1.Hash);
-		return result;
+		return Cast.BytesToHexString(hmacsha1.Hash);
 	}
 
 	public static string EncryptString( string text, byte [] key, Encoding? textEncoding = null )
@@ -34,7 +33,6 @@ public class HMACSHA1Helper
 		cs.Write(inputBytes, 0, inputBytes.Length);
 		cs.Close();
 
-		var result = Cast.BytesToHexString(hmacsha1.Hash);
-		return result;
+		return Cast.BytesToHexString(hmacsha1.Hash);
 	}
 }

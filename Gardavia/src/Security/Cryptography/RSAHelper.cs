@@ -99,8 +99,7 @@ public class RSAHelper
 		{
 			byte [] inputBytes = textEncoding.GetBytes(PlainText);
 			byte [] encryptedBytes = rsa.Encrypt(inputBytes, rsaPadding);
-			string encryptedText = Convert.ToBase64String(encryptedBytes);
-			return encryptedText;
+			return Convert.ToBase64String(encryptedBytes);
 		}
 		else
 			return string.Empty;
@@ -117,8 +116,7 @@ public class RSAHelper
 		{
 			byte [] encryptedBytes = Convert.FromBase64String(CypherText);
 			byte [] decryptedBytes = rsa.Decrypt(encryptedBytes, rsaPadding);
-			string decryptedText = textEncoding.GetString(decryptedBytes);
-			return decryptedText;
+			return textEncoding.GetString(decryptedBytes);
 		}
 		else
 			return string.Empty;
@@ -130,14 +128,13 @@ public class RSAHelper
 
 		RSA rsa = RSA.Create();
 		rsa.FromXmlString(xmlString);
-		RSAPKCS1SignatureFormatter f = new RSAPKCS1SignatureFormatter(rsa);
-		f.SetHashAlgorithm("SHA1");
+		RSAPKCS1SignatureFormatter formatter = new RSAPKCS1SignatureFormatter(rsa);
+		formatter.SetHashAlgorithm("SHA1");
 		byte [] inputBytes = textEncoding.GetBytes(PlainText);
 
 		byte [] hashBytes = SHA1.HashData(inputBytes);
-		byte [] signatureBytes = f.CreateSignature(hashBytes);
-		string signedText = Convert.ToBase64String(signatureBytes);
-		return signedText;
+		byte [] signatureBytes = formatter.CreateSignature(hashBytes);
+		return Convert.ToBase64String(signatureBytes);
 	}
 
 	public static bool VerifyString( string CypherText, string xmlString, string PlainText, Encoding? textEncoding = null )
@@ -146,11 +143,11 @@ public class RSAHelper
 
 		RSA rsa = RSA.Create();
 		rsa.FromXmlString(xmlString);
-		RSAPKCS1SignatureDeformatter f = new RSAPKCS1SignatureDeformatter(rsa);
-		f.SetHashAlgorithm("SHA1");
+		RSAPKCS1SignatureDeformatter deformatter = new RSAPKCS1SignatureDeformatter(rsa);
+		deformatter.SetHashAlgorithm("SHA1");
 		byte [] signatureBytes = Convert.FromBase64String(CypherText);
 
 		byte [] hashBytes = SHA1.HashData(textEncoding.GetBytes(PlainText));
-		return f.VerifySignature(hashBytes, signatureBytes);
+		return deformatter.VerifySignature(hashBytes, signatureBytes);
 	}
 }

@@ -56,7 +56,7 @@ public class TreeNode<T>
         // Grouping uses LayerNo as stored on each node, not actual depth; within one layer, nodes
         // keep their depth-first order.
         var dic = new Dictionary<int, List<TreeNode<T>>>();
-        Walk_Depth(new Action<TreeNode<T>, int>((n, _) =>
+        Walk_Depth((n, _) =>
         {
             if (!dic.TryGetValue(n.LayerNo, out var lst))
             {
@@ -65,7 +65,7 @@ public class TreeNode<T>
             }
 
             lst.Add(n);
-        }));
+        });
 
         int idx = 0;
 

@@ -1,7 +1,5 @@
 using Microsoft.CSharp.RuntimeBinder;
 
-using System.Runtime.InteropServices;
-
 namespace Gardavia.GardaviaMath
 {
     /// <typeparam name="T">类型参数</typeparam>
@@ -113,7 +111,7 @@ namespace Gardavia.GardaviaMath
                     IncludeMax = mathRange.IncludeMax,
                 });
                 return resList;
-            };
+            }
 
             //在最小值左边,不包括最小值
             //在最大值右边,不包括最大值
@@ -129,10 +127,8 @@ namespace Gardavia.GardaviaMath
         {
             // Puts this range itself, not a copy, in as the single seed;
             // Ext_MathRange.ExcludeValues copies it before use.
-            List<MathRange<T>> listRange = [];
             //将自己复制过去
-            CollectionsMarshal.SetCount(listRange, 1);
-            _ = CollectionsMarshal.AsSpan(listRange)[0] = this;
+            List<MathRange<T>> listRange = [this];
             return Ext_MathRange.ExcludeValues(listRange, values.ToArray());
         }
     }

@@ -13,9 +13,9 @@ public static class UrlHelper
         url ??= string.Empty; 
         // Default separators are "?" and "#". When none occurs, the first separator is returned
         // with the whole url.
-        separators ??= new List<string> { "?", "#" };; 
-        encoding ??= Encoding.UTF8;; 
-        encodeQuery ??= (str, _) => str;; 
+        separators ??= new List<string> { "?", "#" }; 
+        encoding ??= Encoding.UTF8; 
+        encodeQuery ??= (str, _) => str; 
 
         var idxs = url.IndexOf(separators);
         if (idxs.All(x => x.Item1 < 0))
@@ -162,7 +162,7 @@ public static class UrlHelper
     /// </summary>
     public static string BuildQueryString(ICollection<KeyValuePair<string?, string?>>? ps, Encoding? encoding = null, Func<string, Encoding, string>? encodeQuery = null)
     {
-        encoding ??= Encoding.UTF8;;
+        encoding ??= Encoding.UTF8;
         encodeQuery ??= (str, _) => str;
 
         if (ps == null || ps.Count == 0)
